@@ -338,14 +338,14 @@ namespace Vector.CANalyzer.AssignDB
         }
 
         /// <summary>
-        /// Databases with BusType.None, taken only from the default manager.
+        /// Databases with BusType.bus_wildcard, taken only from the default manager.
         /// </summary>
         internal List<DatabaseInfo> GetWildcardDatabases()
         {
             List<DatabaseInfo> infos = new List<DatabaseInfo>();
             foreach (DatabaseInfo dbInfo in Application.AssignDBHost.GetDBManager(DBManagerType.None).GetDatabases())
             {
-                if (dbInfo.BusType == BusType.None)
+                if (dbInfo.BusType == BusType.bus_wildcard)
                 {
                     infos.Add(dbInfo);
                 }

@@ -125,7 +125,7 @@ namespace Vector.CANalyzer.AssignDB
             foreach (DatabaseInfo dbItem in dbList)
             {
                 // create the database item
-                mCOMdbDatabases[dbItem.Name] = new Database(dbItem, DBManagerType.DBM_BUSDB_MANAGER, mComponent);
+                mCOMdbDatabases[dbItem.Name] = new Database(dbItem, DBManagerType.None, mComponent);
             }
 
             // add the wildcard database as primary in front of all other databases
@@ -187,15 +187,15 @@ namespace Vector.CANalyzer.AssignDB
                 {
                     // Only MOST AUTOSAR3 files go to the custom manager dictionary; the MOST
                     // branch below must look them up there, not in mCOMdbDatabases.
-                    if (db.BusType == BusType.BusType_MOST && db.FileType == Vector.COMdbLib.DatabaseFileType.DFT_AUTOSAR3)
+                    if (db.BusType == BusType.bus_most && db.FileType == Vector.COMdbLib.DatabaseFileType.XML)
                     {
                         // create the database item
-                        mMOSTDatabases[db.Name] = new Database(db, DBManagerType.DBM_CUSTOM_DB_MANAGER1, mComponent);
+                        mMOSTDatabases[db.Name] = new Database(db, DBManagerType.DBManager_MostFCat, mComponent);
                     }
                     else
                     {
                         // create the database item
-                        mCOMdbDatabases[db.Name] = new Database(db, DBManagerType.DBM_BUSDB_MANAGER, mComponent);
+                        mCOMdbDatabases[db.Name] = new Database(db, DBManagerType.None, mComponent);
                     }
                 }
 
@@ -216,48 +216,48 @@ namespace Vector.CANalyzer.AssignDB
                         // The presenter class depends on bus and file type; combinations not
                         // listed here leave dbPresenter null and the database is not shown on that
                         // channel.
-                        if (db.BusType == BusType.BusType_FlexRay)
+                        if (db.BusType == BusType.bus_flexray)
                         {
-                            if (db.FileType == Vector.COMdbLib.DatabaseFileType.DFT_AUTOSAR3 || db.FileType == Vector.COMdbLib.DatabaseFileType.DFT_AUTOSAR_4_0)
+                            if (db.FileType == Vector.COMdbLib.DatabaseFileType.XML || db.FileType == Vector.COMdbLib.DatabaseFileType.ARXML)
                             {
                                 dbPresenter = new FlexRayFibexDatabase(mCOMdbDatabases[db.Name], chnl, mComponent);
                                 mCOMdbDatabases[db.Name].LinkedDatabaseItems.Add(dbPresenter);
                             }
-                            else if (db.FileType == Vector.COMdbLib.DatabaseFileType.DFT_CAN_DATABASE)
+                            else if (db.FileType == Vector.COMdbLib.DatabaseFileType.DBC)
                             {
                                 dbPresenter = new CANDatabase(mCOMdbDatabases[db.Name], chnl, mComponent);
                                 mCOMdbDatabases[db.Name].LinkedDatabaseItems.Add(dbPresenter);
                             }
                         }
-                        else if (db.BusType == BusType.BusType_LIN)
+                        else if (db.BusType == BusType.bus_lin)
                         {
-                            if (db.FileType == Vector.COMdbLib.DatabaseFileType.DFT_LIN_DATABASE)
+                            if (db.FileType == Vector.COMdbLib.DatabaseFileType.LDF)
                             {
                                 dbPresenter = new LINDatabase(mCOMdbDatabases[db.Name], chnl, mComponent);
                                 mCOMdbDatabases[db.Name].LinkedDatabaseItems.Add(dbPresenter);
                             }
-                            else if (db.FileType == Vector.COMdbLib.DatabaseFileType.DFT_CAN_DATABASE)
+                            else if (db.FileType == Vector.COMdbLib.DatabaseFileType.DBC)
                             {
                                 dbPresenter = new CANDatabase(mCOMdbDatabases[db.Name], chnl, mComponent);
                                 mCOMdbDatabases[db.Name].LinkedDatabaseItems.Add(dbPresenter);
                             }
                         }
-                        else if (db.BusType == BusType.BusType_MOST)
+                        else if (db.BusType == BusType.bus_most)
                         {
-                            if (db.FileType == Vector.COMdbLib.DatabaseFileType.DFT_AUTOSAR3)
+                            if (db.FileType == Vector.COMdbLib.DatabaseFileType.XML)
                             {
                                 dbPresenter = new MostFCatDatabase(mMOSTDatabases[db.Name], chnl, mComponent);
                                 mMOSTDatabases[db.Name].LinkedDatabaseItems.Add(dbPresenter);
                             }
-                            else if (db.FileType == Vector.COMdbLib.DatabaseFileType.DFT_CAN_DATABASE)
+                            else if (db.FileType == Vector.COMdbLib.DatabaseFileType.DBC)
                             {
                                 dbPresenter = new CANDatabase(mCOMdbDatabases[db.Name], chnl, mComponent);
                                 mCOMdbDatabases[db.Name].LinkedDatabaseItems.Add(dbPresenter);
                             }
                         }
-                        else if (db.BusType == BusType.BusType_CAN)
+                        else if (db.BusType == BusType.bus_can)
                         {
-                            if (db.FileType == Vector.COMdbLib.DatabaseFileType.DFT_AUTOSAR3 || db.FileType == Vector.COMdbLib.DatabaseFileType.DFT_AUTOSAR_4_0)
+                            if (db.FileType == Vector.COMdbLib.DatabaseFileType.XML || db.FileType == Vector.COMdbLib.DatabaseFileType.ARXML)
                             {
                                 dbPresenter = new CANAutosarDatabase(mCOMdbDatabases[db.Name], chnl, mComponent);
                                 mCOMdbDatabases[db.Name].LinkedDatabaseItems.Add(dbPresenter);
@@ -268,24 +268,24 @@ namespace Vector.CANalyzer.AssignDB
                                 mCOMdbDatabases[db.Name].LinkedDatabaseItems.Add(dbPresenter);
                             }
                         }
-                        else if (db.BusType == BusType.BusType_Ethernet)
+                        else if (db.BusType == BusType.bus_ethernet)
                         {
-                            if (db.FileType == Vector.COMdbLib.DatabaseFileType.DFT_AUTOSAR3 || db.FileType == Vector.COMdbLib.DatabaseFileType.DFT_CAN_DATABASE || db.FileType == Vector.COMdbLib.DatabaseFileType.DFT_AUTOSAR_4_0)
+                            if (db.FileType == Vector.COMdbLib.DatabaseFileType.XML || db.FileType == Vector.COMdbLib.DatabaseFileType.DBC || db.FileType == Vector.COMdbLib.DatabaseFileType.ARXML)
                             {
                                 dbPresenter = new EthernetDatabase(mCOMdbDatabases[db.Name], chnl, mComponent);
                                 mCOMdbDatabases[db.Name].LinkedDatabaseItems.Add(dbPresenter);
                             }
                         }
-                        else if (db.BusType == BusType.BusType_WLAN)
+                        else if (db.BusType == BusType.bus_wlan)
                         {
                             switch (db.FileType)
                             {
-                                case Vector.COMdbLib.DatabaseFileType.DFT_AUTOSAR3:
+                                case Vector.COMdbLib.DatabaseFileType.XML:
                                     dbPresenter = new Car2xDatabase(mCOMdbDatabases[db.Name], chnl, mComponent);
                                     mCOMdbDatabases[db.Name].LinkedDatabaseItems.Add(dbPresenter);
                                     break;
 
-                                case Vector.COMdbLib.DatabaseFileType.DFT_CAN_DATABASE:
+                                case Vector.COMdbLib.DatabaseFileType.DBC:
                                     dbPresenter = new CANDatabase(mCOMdbDatabases[db.Name], chnl, mComponent);
                                     mCOMdbDatabases[db.Name].LinkedDatabaseItems.Add(dbPresenter);
                                     break;
@@ -378,7 +378,7 @@ namespace Vector.CANalyzer.AssignDB
             List<DatabaseInfo> res = new List<DatabaseInfo>();
             // Collects databases of one bus type from both managers, bus database manager entries
             // first.
-            IDBManager source = mApplication.AssignDBHost.GetDBManager(DBManagerType.DBM_BUSDB_MANAGER);
+            IDatabaseManager source = mApplication.AssignDBHost.GetDBManager(DBManagerType.None);
             List<DatabaseInfo> dbs = source.GetDatabases();
             foreach (DatabaseInfo db in dbs)
             {
@@ -386,7 +386,7 @@ namespace Vector.CANalyzer.AssignDB
                     res.Add(db);
             }
             // some network types (e.g. MostFCat) can only be configured within CustomDBManager
-            source = mApplication.AssignDBHost.GetDBManager(DBManagerType.DBM_CUSTOM_DB_MANAGER1);
+            source = mApplication.AssignDBHost.GetDBManager(DBManagerType.DBManager_MostFCat);
             dbs = source.GetDatabases();
             foreach (DatabaseInfo db in dbs)
             {
@@ -407,7 +407,7 @@ namespace Vector.CANalyzer.AssignDB
             if (!Utils.IsValidAliasName(newName))
                 return false;
 
-            if (mApplication.AssignDBHost.GetDBManager(DBManagerType.DBM_BUSDB_MANAGER).RenameDatabase(db.Database.Name, newName))
+            if (mApplication.AssignDBHost.GetDBManager(DBManagerType.None).RenameDatabase(db.Database.Name, newName))
             {
                 mComponent.SetModified();
                 return true;
@@ -519,36 +519,36 @@ namespace Vector.CANalyzer.AssignDB
                 case BusType.BusType_J1939:         // J1939
                 case BusType.BusType_KLine:         // KLine
                 case BusType.BusType_N2K:         // N2K
-                case BusType.BusType_J1708:         //J1708
-                case BusType.BusType_AFDX:         // AFDX
-                case BusType.BusType_A429:         // A429
+                case BusType.bus_j1708:         //J1708
+                case BusType.bus_afdx:         // AFDX
+                case BusType.bus_a429:         // A429
                     dbLdr = new DBCDatabaseLoader(mComponent);
                     break;
 
-                case BusType.BusType_CAN:           // CAN
-                    if (Utils.GetDatabaseFileType(filePath) == Vector.COMdbLib.DatabaseFileType.DFT_CAN_DATABASE)
+                case BusType.bus_can:           // CAN
+                    if (Utils.GetDatabaseFileType(filePath) == Vector.COMdbLib.DatabaseFileType.DBC)
                     {
                         dbLdr = new DBCDatabaseLoader(mComponent);
                     }
-                    else if (Utils.GetDatabaseFileType(filePath) == Vector.COMdbLib.DatabaseFileType.DFT_AUTOSAR3 ||
-                             Utils.GetDatabaseFileType(filePath) == Vector.COMdbLib.DatabaseFileType.DFT_AUTOSAR_4_0)
+                    else if (Utils.GetDatabaseFileType(filePath) == Vector.COMdbLib.DatabaseFileType.XML ||
+                             Utils.GetDatabaseFileType(filePath) == Vector.COMdbLib.DatabaseFileType.ARXML)
                     {
                         dbLdr = new AutosarDatabaseLoader(mComponent);
                     }
                     break;
-                case BusType.BusType_FlexRay:           // FlexRay
-                    if (Utils.GetDatabaseFileType(filePath) == Vector.COMdbLib.DatabaseFileType.DFT_CAN_DATABASE)
+                case BusType.bus_flexray:           // FlexRay
+                    if (Utils.GetDatabaseFileType(filePath) == Vector.COMdbLib.DatabaseFileType.DBC)
                     {
                         dbLdr = new DBCDatabaseLoader(mComponent);
                     }
-                    else if (Utils.GetDatabaseFileType(filePath) == Vector.COMdbLib.DatabaseFileType.DFT_AUTOSAR3 ||
-                             Utils.GetDatabaseFileType(filePath) == Vector.COMdbLib.DatabaseFileType.DFT_AUTOSAR_4_0)
+                    else if (Utils.GetDatabaseFileType(filePath) == Vector.COMdbLib.DatabaseFileType.XML ||
+                             Utils.GetDatabaseFileType(filePath) == Vector.COMdbLib.DatabaseFileType.ARXML)
                     {
                         // for these file types we need more information: check if it is a FIBEX or an AUTOSAR file
                         FileScanner scanner = new FileScanner(filePath);
                         if (XMLFileType.XMLFT_FIBEX3 == scanner.GetXMLFileType())
                         {
-                            dbLdr = new FibexDatabaseLoader(mComponent, BusType.BusType_FlexRay);
+                            dbLdr = new FibexDatabaseLoader(mComponent, BusType.bus_flexray);
                         }
                         else
                         {
@@ -556,8 +556,8 @@ namespace Vector.CANalyzer.AssignDB
                         }
                     }
                     break;
-                case BusType.BusType_LIN:           //LIN
-                    if (Vector.COMdbLib.DatabaseFileType.DFT_CAN_DATABASE == Utils.GetDatabaseFileType(filePath))
+                case BusType.bus_lin:           //LIN
+                    if (Vector.COMdbLib.DatabaseFileType.DBC == Utils.GetDatabaseFileType(filePath))
                     {
                         dbLdr = new DBCDatabaseLoader(mComponent);
                     }
@@ -566,8 +566,8 @@ namespace Vector.CANalyzer.AssignDB
                         dbLdr = new LINDatabaseLoader(mComponent);
                     }
                     break;
-                case BusType.BusType_MOST:          //MOST
-                    if (Vector.COMdbLib.DatabaseFileType.DFT_CAN_DATABASE == Utils.GetDatabaseFileType(filePath))
+                case BusType.bus_most:          //MOST
+                    if (Vector.COMdbLib.DatabaseFileType.DBC == Utils.GetDatabaseFileType(filePath))
                     {
                         dbLdr = new DBCDatabaseLoader(mComponent);
                     }
@@ -576,24 +576,24 @@ namespace Vector.CANalyzer.AssignDB
                         dbLdr = new MOSTDatabaseLoader(mComponent);
                     }
                     break;
-                case BusType.BusType_Ethernet:          //Ethernet
-                    if (Utils.GetDatabaseFileType(filePath) == Vector.COMdbLib.DatabaseFileType.DFT_CAN_DATABASE)
+                case BusType.bus_ethernet:          //Ethernet
+                    if (Utils.GetDatabaseFileType(filePath) == Vector.COMdbLib.DatabaseFileType.DBC)
                     {
                         dbLdr = new DBCDatabaseLoader(mComponent);
                     }
-                    else if (Vector.COMdbLib.DatabaseFileType.DFT_AUTOSAR3 == Utils.GetDatabaseFileType(filePath) ||
-                             Vector.COMdbLib.DatabaseFileType.DFT_AUTOSAR_4_0 == Utils.GetDatabaseFileType(filePath))
+                    else if (Vector.COMdbLib.DatabaseFileType.XML == Utils.GetDatabaseFileType(filePath) ||
+                             Vector.COMdbLib.DatabaseFileType.ARXML == Utils.GetDatabaseFileType(filePath))
                     {
-                        dbLdr = new FibexDatabaseLoader(mComponent, BusType.BusType_Ethernet);
+                        dbLdr = new FibexDatabaseLoader(mComponent, BusType.bus_ethernet);
                     }
                     break;
-                case BusType.BusType_WLAN:          //Car2x
+                case BusType.bus_wlan:          //Car2x
                     switch (Utils.GetDatabaseFileType(filePath))
                     {
-                        case Vector.COMdbLib.DatabaseFileType.DFT_CAN_DATABASE:
+                        case Vector.COMdbLib.DatabaseFileType.DBC:
                             dbLdr = new DBCDatabaseLoader(mComponent);
                             break;
-                        case Vector.COMdbLib.DatabaseFileType.DFT_AUTOSAR3:
+                        case Vector.COMdbLib.DatabaseFileType.XML:
                             dbLdr = new Car2xDatabaseLoader(mComponent);
                             break;
 
@@ -610,16 +610,16 @@ namespace Vector.CANalyzer.AssignDB
         public IDBLoader CreateDatabaseLoader(string filePath)
         {
 
-            if (Utils.GetDatabaseFileType(filePath) == Vector.COMdbLib.DatabaseFileType.DFT_CAN_DATABASE)
+            if (Utils.GetDatabaseFileType(filePath) == Vector.COMdbLib.DatabaseFileType.DBC)
             {
                 return new DBCDatabaseLoader(mComponent);            // DFT_CAN_DATABASE
             }
-            else if (Utils.GetDatabaseFileType(filePath) == Vector.COMdbLib.DatabaseFileType.DFT_LIN_DATABASE)
+            else if (Utils.GetDatabaseFileType(filePath) == Vector.COMdbLib.DatabaseFileType.LDF)
             {
                 return new LINDatabaseLoader(mComponent);            // DFT_LIN_DATABASE
             }
-            else if (Utils.GetDatabaseFileType(filePath) == Vector.COMdbLib.DatabaseFileType.DFT_AUTOSAR3 ||
-                     Vector.COMdbLib.DatabaseFileType.DFT_AUTOSAR_4_0 == Utils.GetDatabaseFileType(filePath))
+            else if (Utils.GetDatabaseFileType(filePath) == Vector.COMdbLib.DatabaseFileType.XML ||
+                     Vector.COMdbLib.DatabaseFileType.ARXML == Utils.GetDatabaseFileType(filePath))
             {
                 // for these file types we need more information: check the content of the file
                 FileScanner scanner = new FileScanner(filePath);

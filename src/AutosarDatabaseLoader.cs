@@ -33,7 +33,7 @@ namespace Vector.CANalyzer.AssignDB
                 {
                     // The change notice goes out only after the assignment succeeded, so listeners
                     // never see a half-mapped database.
-                    mComponent.Host.GetDBManager(DBManagerType.CAN).TriggerDBChangeNotification();
+                    mComponent.Host.GetDBManager(DBManagerType.None).TriggerDBChangeNotification();
                     return true;
                 }
             }
@@ -55,7 +55,7 @@ namespace Vector.CANalyzer.AssignDB
                 // adding a channel.
                 if (nextEmptyChannel > 0 && AssignDatabaseByDatabaseInfo(dbInfo, nextEmptyChannel))
                 {
-                    mComponent.Host.GetDBManager(DBManagerType.CAN).TriggerDBChangeNotification();
+                    mComponent.Host.GetDBManager(DBManagerType.None).TriggerDBChangeNotification();
                     return true;
                 }
 
@@ -66,7 +66,7 @@ namespace Vector.CANalyzer.AssignDB
                 {
                     if (AssignDatabaseByDatabaseInfo(dbInfo, maxChannels))
                     {
-                        mComponent.Host.GetDBManager(DBManagerType.CAN).TriggerDBChangeNotification();
+                        mComponent.Host.GetDBManager(DBManagerType.None).TriggerDBChangeNotification();
                         return true;
                     }
                 }
@@ -74,7 +74,7 @@ namespace Vector.CANalyzer.AssignDB
                 {
                     // The database may already have been opened by the network selection, so it is
                     // closed again when no channel can be added.
-                    mComponent.Host.GetDBManager(DBManagerType.CAN).CloseDatabase(dbInfo.Name);
+                    mComponent.Host.GetDBManager(DBManagerType.None).CloseDatabase(dbInfo.Name);
                     MessageBox.Show(mComponent.Control, TextResources.MSG_OPEN_DB_ERROR_MAX_CHANNELS, TextResources.MSG_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
             }
@@ -94,7 +94,7 @@ namespace Vector.CANalyzer.AssignDB
                 int nextEmptyChannel = mComponent.GetNextAvailableChannel(dbInfo.BusType);
                 if (nextEmptyChannel > 0 && AssignDatabaseByDatabaseInfo(dbInfo, nextEmptyChannel))
                 {
-                    mComponent.Host.GetDBManager(DBManagerType.CAN).TriggerDBChangeNotification();
+                    mComponent.Host.GetDBManager(DBManagerType.None).TriggerDBChangeNotification();
                     return true;
                 }
 
@@ -103,13 +103,13 @@ namespace Vector.CANalyzer.AssignDB
                 {
                     if (AssignDatabaseByDatabaseInfo(dbInfo, maxChannels))
                     {
-                        mComponent.Host.GetDBManager(DBManagerType.CAN).TriggerDBChangeNotification();
+                        mComponent.Host.GetDBManager(DBManagerType.None).TriggerDBChangeNotification();
                         return true;
                     }
                 }
                 else
                 {
-                    mComponent.Host.GetDBManager(DBManagerType.CAN).CloseDatabase(dbInfo.Name);
+                    mComponent.Host.GetDBManager(DBManagerType.None).CloseDatabase(dbInfo.Name);
                     MessageBox.Show(mComponent.Control, TextResources.MSG_OPEN_DB_ERROR_MAX_CHANNELS, TextResources.MSG_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
             }
@@ -125,7 +125,7 @@ namespace Vector.CANalyzer.AssignDB
             dbInfo = null;
             // Both comparisons test the same call against different values, so this condition is
             // never true as written.
-            if (Utils.GetDatabaseFileType(filePath) == DatabaseFileType.dftAutosarXML && Utils.GetDatabaseFileType(filePath) == DatabaseFileType.dftXmlDBC)
+            if (Utils.GetDatabaseFileType(filePath) == DatabaseFileType.ARXML && Utils.GetDatabaseFileType(filePath) == DatabaseFileType.XML)
             {
                 MessageBox.Show(TextResources.MSG_OPEN_DB_ERROR, TextResources.MSG_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
@@ -151,7 +151,7 @@ namespace Vector.CANalyzer.AssignDB
                     dbInfo.BusType = networkItem.Bus;
                     dbInfo.ChannelAssignment = new ChannelMapping();
                     OpenDatabaseResult ret = mComponent.DatabaseManager.OpenDatabase(dbInfo, false);
-                    return (ret == OpenDatabaseResult.odrNoError);
+                    return (ret == OpenDatabaseResult.ODR_OK);
                 }
                 else if (dbInfo.BusType == networkItem.Bus)
                 {

@@ -23,18 +23,18 @@ namespace Vector.CANalyzer.AssignDB
             mFileExtensions = new List<string>();
             switch (bt)
             {
-                case BusType.bus_FlexRay:
+                case BusType.bus_flexray:
                     mFilter = String.Format("{0} (*.xml;*.arxml;*.dbc)|*.xml;*.arxml;*.dbc", TextResources.TEXT_FLEXRAY_DB_FILES);
                     mFileExtensions.Add(".xml");
                     mFileExtensions.Add(".arxml");
                     mFileExtensions.Add(".dbc");
                     break;
-                case BusType.bus_MOST:
+                case BusType.bus_most:
                     mFilter = String.Format("{0} (*.xml;*.dbc)|*.xml;*.dbc", TextResources.TEXT_MOST_DB_FILES);
                     mFileExtensions.Add(".xml");
                     mFileExtensions.Add(".dbc");
                     break;
-                case BusType.bus_CAN:
+                case BusType.bus_can:
                     mFilter = String.Format("{0} (*.xml;*.arxml;*.dbc)|*.xml;*.arxml;*.dbc", TextResources.TEXT_CAN_DB_FILES);
                     mFileExtensions.Add(".dbc");
                     mFileExtensions.Add(".arxml");
@@ -48,17 +48,17 @@ namespace Vector.CANalyzer.AssignDB
                     mFilter = String.Format("{0} (*.dbc)|*.dbc", TextResources.TEXT_DBC_DB_FILE);
                     mFileExtensions.Add(".dbc");
                     break;
-                case BusType.bus_LIN:
+                case BusType.bus_lin:
                     mFilter = String.Format("{0} (*.ldf)|*.ldf", TextResources.TEXT_LIN_DB_FILES);
                     mFileExtensions.Add(".ldf");
                     break;
-                case BusType.bus_ETHERNET:
+                case BusType.bus_ethernet:
                     mFilter = String.Format("{0} (*.xml;*.arxml;*.dbc)|*.xml;*.arxml;*.dbc", TextResources.TEXT_ETHERNET_DB_FILES);
                     mFileExtensions.Add(".xml");
                     mFileExtensions.Add(".arxml");
                     mFileExtensions.Add(".dbc");
                     break;
-                case BusType.bus_CAR2X:
+                case BusType.bus_wlan:
                     mFilter = String.Format("{0} (*.xml;*.dbc)|*.xml;*.dbc", TextResources.TEXT_WLAN_DB_FILES);
                     mFileExtensions.Add(".xml");
                     mFileExtensions.Add(".dbc");

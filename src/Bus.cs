@@ -163,15 +163,15 @@ namespace Vector.CANalyzer.AssignDB
                 String img = "";
                 switch (mBusType)
                 {
-                    case BusType.BusType_CAN: img = "Network.png"; break;
-                    case BusType.BusType_LIN: img = "networkLIN.png"; break;
-                    case BusType.BusType_MOST: img = "networkMOST.png"; break;
-                    case BusType.BusType_J1708: img = "networkJ1708.png"; break;
-                    case BusType.BusType_Ethernet: img = "networkEthernet.png"; break;
-                    case BusType.BusType_WLAN: img = "networkWlan.png"; break;
-                    case BusType.BusType_A429: img = "networkA429.png"; break;
-                    case BusType.BusType_AFDX: img = "networkAFDX.png"; break;
-                    case BusType.BusType_FlexRay: img = "networkFR.png"; break;
+                    case BusType.bus_can: img = "Network.png"; break;
+                    case BusType.bus_lin: img = "networkLIN.png"; break;
+                    case BusType.bus_most: img = "networkMOST.png"; break;
+                    case BusType.bus_j1708: img = "networkJ1708.png"; break;
+                    case BusType.bus_ethernet: img = "networkEthernet.png"; break;
+                    case BusType.bus_wlan: img = "networkWlan.png"; break;
+                    case BusType.bus_a429: img = "networkA429.png"; break;
+                    case BusType.bus_afdx: img = "networkAFDX.png"; break;
+                    case BusType.bus_flexray: img = "networkFR.png"; break;
                     default: img = "networkDefault.png"; break;
                 }
                 return new TreeViewItemPresenter(this, this.Name, img, "");

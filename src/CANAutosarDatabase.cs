@@ -60,7 +60,7 @@ namespace Vector.CANalyzer.AssignDB
         /// </summary>
         public bool Move2Channel(IChannelItem channel)
         {
-            if (Utils.GetDatabaseFileType(mParentDB.FileName) == DatabaseFileType.dftAutosarXML)
+            if (Utils.GetDatabaseFileType(mParentDB.FileName) == DatabaseFileType.ARXML)
             {
                 if (Utils.ContainsAutosarDatabase(mComponent, channel))
                 {
@@ -72,7 +72,7 @@ namespace Vector.CANalyzer.AssignDB
 
         public bool Add2Channel(IChannelItem channel)
         {
-            if (Utils.GetDatabaseFileType(mParentDB.FileName) == DatabaseFileType.dftAutosarXML)
+            if (Utils.GetDatabaseFileType(mParentDB.FileName) == DatabaseFileType.ARXML)
             {
                 if (Utils.ContainsAutosarDatabase(mComponent, channel))
                 {
@@ -86,7 +86,7 @@ namespace Vector.CANalyzer.AssignDB
             bool ret = mComponent.DatabaseManager.SetChannelAssignment(Database.Name, Database.ChannelAssignment);
             // The notice is sent even when the assignment fails, so the view is refreshed either
             // way.
-            mComponent.TriggerDBChangedNotification(DBManagerType.CAN);
+            mComponent.TriggerDBChangedNotification(DBManagerType.None);
             if (ret)
             {
                 mComponent.SetModified();
@@ -98,8 +98,8 @@ namespace Vector.CANalyzer.AssignDB
         {            
             // Checked by extension first and then by content, so a renamed file of another kind is
             // also rejected.
-            if ((Utils.GetDatabaseFileType(filePath) != DatabaseFileType.dftXmlDBC)
-                && (Utils.GetDatabaseFileType(filePath) != DatabaseFileType.dftAutosarXML))
+            if ((Utils.GetDatabaseFileType(filePath) != DatabaseFileType.XML)
+                && (Utils.GetDatabaseFileType(filePath) != DatabaseFileType.ARXML))
             {
                 MessageBox.Show(TextResources.MSG_REPLACE_DB_MISMATCHED_FILETYPE, TextResources.MSG_ERROR,
                     MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -107,8 +107,8 @@ namespace Vector.CANalyzer.AssignDB
             }
 
             FileScanner fileScanner = new FileScanner(filePath);
-            if (fileScanner.GetXMLFileType() != XMLFileType.ftDBCXml &&
-                fileScanner.GetXMLFileType() != XMLFileType.ftArxml)
+            if (fileScanner.GetXMLFileType() != XMLFileType.XMLFT_FIBEX3 &&
+                fileScanner.GetXMLFileType() != XMLFileType.XMLFT_AUTOSAR)
             {
                 MessageBox.Show(TextResources.MSG_REPLACE_DB_MISMATCHED_FILETYPE, TextResources.MSG_ERROR,
                     MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -116,7 +116,7 @@ namespace Vector.CANalyzer.AssignDB
             }
 
             // A replacement file is always browsed as CAN, whatever bus the current item uses.
-            NetworkBrowserClient client = new NetworkBrowserClient(mComponent, filePath, BusType.bus_CAN);
+            NetworkBrowserClient client = new NetworkBrowserClient(mComponent, filePath, BusType.bus_can);
             NetworkBrowserComponent networkBrowser = new NetworkBrowserComponent(client);
             if (networkBrowser.SelectNetwork(mComponent.Control.Handle))
             {
@@ -131,7 +131,7 @@ namespace Vector.CANalyzer.AssignDB
             bool ret = mComponent.DatabaseManager.CloseDatabase(Database.Name);
             if (fireNotification)
             {
-                mComponent.TriggerDBChangedNotification(DBManagerType.CAN);
+                mComponent.TriggerDBChangedNotification(DBManagerType.None);
             }
             if (ret)
             {
@@ -157,7 +157,7 @@ namespace Vector.CANalyzer.AssignDB
             bool ret = mComponent.DatabaseManager.SetChannelAssignment(Database.Name, Database.ChannelAssignment);
             if (fireNotification)
             {
-                mComponent.TriggerDBChangedNotification(DBManagerType.CAN);
+                mComponent.TriggerDBChangedNotification(DBManagerType.None);
             }
             if (ret)
             {

@@ -281,7 +281,7 @@ namespace Vector.CANalyzer.AssignDB
                 }
                 if (mDataBaseType == DataBaseFileType.DBC)
                 {
-                    if (mParentDB.NetworkType == BusType.BUSTYPE_ETHERNET)
+                    if (mParentDB.NetworkType == BusType.bus_ethernet)
                     {
                         retVal = "databaseWlanDBC.png";
                     }
@@ -299,7 +299,7 @@ namespace Vector.CANalyzer.AssignDB
                 }
                 if (mDataBaseType == DataBaseFileType.DBC)
                 {
-                    if (mParentDB.NetworkType == BusType.BUSTYPE_ETHERNET)
+                    if (mParentDB.NetworkType == BusType.bus_ethernet)
                     {
                         retVal = "databaseWlanDBCLinked.png";
                     }

@@ -65,7 +65,7 @@ namespace Vector.CANalyzer.AssignDB
             // refused.
             Database.ChannelAssignment.AddChannel((ushort)channel.ChannelNumber);
             bool ret = mComponent.DatabaseManager.SetChannelAssignment(Database.Name, Database.ChannelAssignment);
-            mComponent.TriggerDBChangedNotification(DBManagerType.CAN);
+            mComponent.TriggerDBChangedNotification(DBManagerType.None);
             if (ret)
             {
                 mComponent.SetModified();
@@ -77,7 +77,7 @@ namespace Vector.CANalyzer.AssignDB
         {
             // Only XML descriptions can replace a WLAN database; no network is chosen, so an empty
             // name is passed.
-            if (Utils.GetDatabaseFileType(filePath) != DatabaseFileType.dftXmlDBC)
+            if (Utils.GetDatabaseFileType(filePath) != DatabaseFileType.XML)
             {
                 MessageBox.Show(TextResources.MSG_REPLACE_DB_MISMATCHED_FILETYPE, TextResources.MSG_ERROR,
                     MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -91,7 +91,7 @@ namespace Vector.CANalyzer.AssignDB
             bool ret = mComponent.DatabaseManager.CloseDatabase(Database.Name);
             if (fireNotification)
             {
-                mComponent.TriggerDBChangedNotification(DBManagerType.CAN);
+                mComponent.TriggerDBChangedNotification(DBManagerType.None);
             }
             if (ret)
             {
@@ -114,7 +114,7 @@ namespace Vector.CANalyzer.AssignDB
             bool ret = mComponent.DatabaseManager.SetChannelAssignment(Database.Name, Database.ChannelAssignment);
             if (fireNotification)
             {
-                mComponent.TriggerDBChangedNotification(DBManagerType.CAN);
+                mComponent.TriggerDBChangedNotification(DBManagerType.None);
             }
             if (ret)
             {
@@ -158,7 +158,7 @@ namespace Vector.CANalyzer.AssignDB
         public bool IsValidDropTarget(IPresentableObject draggedItem)
         {
             IDatabaseItem draggedDatabaseItem = draggedItem as IDatabaseItem;
-            return (draggedDatabaseItem != null && draggedDatabaseItem.Database.NetworkType == NetworkType.Car2x);
+            return (draggedDatabaseItem != null && draggedDatabaseItem.Database.NetworkType == BusType.bus_wlan);
         }
 
         public bool IsValidFileDropTarget(string filePath)

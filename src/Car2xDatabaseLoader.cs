@@ -24,7 +24,7 @@ namespace Vector.CANalyzer.AssignDB
             {
                 if (OpenDatabaseByDatabaseInfo(dbInfo, channel))
                 {
-                    mComponent.Host.GetDBManager(DBManagerType.CAN).TriggerDBChangeNotification();
+                    mComponent.Host.GetDBManager(DBManagerType.None).TriggerDBChangeNotification();
                     return true;
                 }
             }
@@ -47,24 +47,24 @@ namespace Vector.CANalyzer.AssignDB
                 int nextEmptyChannel = mComponent.GetNextAvailableChannel(dbInfo.BusType);
                 if (nextEmptyChannel > 0 && OpenDatabaseByDatabaseInfo(dbInfo, nextEmptyChannel))
                 {
-                    mComponent.Host.GetDBManager(DBManagerType.CAN).TriggerDBChangeNotification();
+                    mComponent.Host.GetDBManager(DBManagerType.None).TriggerDBChangeNotification();
                     return true;
                 }
 
                 int maxChannels = 1;
                 // Always grows the WLAN channel count, whatever bus the caller asked for.
-                if (mComponent.IncrementConfiguredChannels(BusType.bus_CAR2X, ref maxChannels))
+                if (mComponent.IncrementConfiguredChannels(BusType.bus_wlan, ref maxChannels))
                 {
                     if (OpenDatabaseByDatabaseInfo(dbInfo, maxChannels))
                     {
-                        mComponent.Host.GetDBManager(DBManagerType.CAN).TriggerDBChangeNotification();
+                        mComponent.Host.GetDBManager(DBManagerType.None).TriggerDBChangeNotification();
                         return true;
                     }
                 }
                 else
                 {
                     // Closes the database just opened so it does not stay open with no channel.
-                    mComponent.Host.GetDBManager(DBManagerType.CAN).CloseDatabase(dbInfo.Name);
+                    mComponent.Host.GetDBManager(DBManagerType.None).CloseDatabase(dbInfo.Name);
                     MessageBox.Show(mComponent.Control, TextResources.MSG_OPEN_DB_ERROR_MAX_CHANNELS, TextResources.MSG_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
             }
@@ -83,21 +83,21 @@ namespace Vector.CANalyzer.AssignDB
             {
                 dbInfo = new DatabaseInfo();
                 dbInfo.FilePath = filePath;
-                dbInfo.FileType = DatabaseFileType.dftXmlDBC;
+                dbInfo.FileType = DatabaseFileType.XML;
                 dbInfo.Name = "";
                 dbInfo.OriginalName = "";
-                dbInfo.BusType = BusType.bus_CAR2X;
+                dbInfo.BusType = BusType.bus_wlan;
                 dbInfo.ChannelAssignment = new ChannelMapping();
                 OpenDatabaseResult ret = mComponent.DatabaseManager.OpenDatabase(dbInfo, false);
-                if (ret == OpenDatabaseResult.odrNoError)
+                if (ret == OpenDatabaseResult.ODR_OK)
                 {
                     // The bus is only known after opening, so a file for another bus is opened,
                     // reported and closed again.
                     BusType busType = mComponent.DatabaseManager.GetDatabaseProtocol(dbInfo.Name);
-                    if (busType != BusType.bus_CAR2X)
+                    if (busType != BusType.bus_wlan)
                     {
                         string mismatchedBusMsg = string.Format(TextResources.MSG_DBC_BUSTYPE_MISMATCHED,
-                            Utils.GetBusName(busType), Utils.GetBusName(BusType.bus_CAR2X));
+                            Utils.GetBusName(busType), Utils.GetBusName(BusType.bus_wlan));
                         MessageBox.Show(mismatchedBusMsg, TextResources.MSG_OPEN_DB_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Error);
                         mComponent.DatabaseManager.CloseDatabase(dbInfo.Name);
                         return false;

@@ -125,7 +125,7 @@ namespace Vector.CANalyzer.AssignDB
             // BUSTYPE_NONE lets the dialog offer every database file type, and the loader later
             // infers the bus from each file.
             BrowseDatabaseFileDialog fileDialog = new BrowseDatabaseFileDialog(
-                BusType.BUSTYPE_NONE);
+                BusType.bus_wildcard);
             string[] DBfileNames = fileDialog.BrowseDatabaseFiles();
             if (DBfileNames.Length > 0)
             {
@@ -300,16 +300,16 @@ namespace Vector.CANalyzer.AssignDB
             }
 
             BrowseDatabaseFileDialog fileDialog = new BrowseDatabaseFileDialog(
-                BusType.BUSTYPE_NONE);
+                BusType.bus_wildcard);
             string DBfileName = fileDialog.BrowseDatabaseFile();
             if (DBfileName.Length > 0)
             {
                 // Opened with BUSTYPE_NONE and a channel of -1. The result is not checked, and the
                 // configuration is not flagged as modified here.
-                IDBLoader loader = mComponent.Model.CreateDatabaseLoader(DBfileName, BusType.BUSTYPE_NONE);
+                IDBLoader loader = mComponent.Model.CreateDatabaseLoader(DBfileName, BusType.bus_wildcard);
                 if (loader != null)
                 {
-                    loader.OpenDatabase(DBfileName, BusType.BUSTYPE_NONE, -1);
+                    loader.OpenDatabase(DBfileName, BusType.bus_wildcard, -1);
                 }
             }
         }

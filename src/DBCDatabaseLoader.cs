@@ -50,7 +50,7 @@ namespace Vector.CANalyzer.AssignDB
             DatabaseInfo dbInfo = Utils.FindDatabase(mComponent.DatabaseManager, fileName);
 
             // Check if it is already loaded as wildcard database
-            if (dbInfo != null && dbInfo.BusType == BusType.BUS_NONE)
+            if (dbInfo != null && dbInfo.BusType == BusType.bus_wildcard)
             {
                 MessageBox.Show(mComponent.Control,
                                 TextResources.MSG_DB_ALREADY_OPENED,
@@ -78,7 +78,7 @@ namespace Vector.CANalyzer.AssignDB
             dbInfo.ChannelAssignment = new ChannelMapping();
 
             // Load as ldf
-            bool loadLinDB = bt == BusType.BUS_LIN;
+            bool loadLinDB = bt == BusType.bus_lin;
 
             OpenDatabaseResult result2 = mComponent.DatabaseManager.OpenDatabase(dbInfo, loadLinDB);
 
@@ -90,7 +90,7 @@ namespace Vector.CANalyzer.AssignDB
 
                 // No protocol means a wildcard: it is reopened in non-LIN mode with BUS_NONE and
                 // then mapped through the model instead of a channel assignment.
-                if (newBusType == BusType.BUS_NONE)
+                if (newBusType == BusType.bus_wildcard)
                 {
                     mComponent.DatabaseManager.CloseDatabase(dbInfo.Name);
                     dbInfo.BusType = newBusType;
@@ -202,7 +202,7 @@ namespace Vector.CANalyzer.AssignDB
             DatabaseInfo dbInfo = Utils.FindDatabase(mComponent.DatabaseManager, fileName);
 
             // Check if it is already loaded as wildcard database
-            if (dbInfo != null && dbInfo.BusType == BusType.BUS_NONE)
+            if (dbInfo != null && dbInfo.BusType == BusType.bus_wildcard)
             {
                 MessageBox.Show(mComponent.Control,
                                 TextResources.MSG_DB_ALREADY_OPENED,
@@ -224,7 +224,7 @@ namespace Vector.CANalyzer.AssignDB
             dbInfo.FileType = DatabaseFileType.DBC;
             dbInfo.Name = "";
             dbInfo.OriginalName = "";
-            dbInfo.BusType = BusType.BUS_NONE;
+            dbInfo.BusType = BusType.bus_wildcard;
             dbInfo.ChannelAssignment = new ChannelMapping();
 
             // Load as ldf
@@ -242,12 +242,12 @@ namespace Vector.CANalyzer.AssignDB
                 // then reopened with the right bus type, or as a wildcard.
                 mComponent.DatabaseManager.CloseDatabase(dbInfo.Name);
 
-                if (newBusType == BusType.BUS_NONE)
+                if (newBusType == BusType.bus_wildcard)
                 {
                     mComponent.DatabaseManager.OpenDatabase(dbInfo, false);
                    // A wildcard goes onto the network type of the first configured bus, or CAN
                    // when no bus is configured.
-                   BusType lasttype = BusType.BUS_CAN;
+                   BusType lasttype = BusType.bus_can;
                    if(mComponent.Model.ChannelsRoot.GetBuses().Count>0)
                    {
                        lasttype = mComponent.Model.ChannelsRoot.GetBuses()[0].NetworkType;
@@ -293,7 +293,7 @@ namespace Vector.CANalyzer.AssignDB
                 return false;
             }
             
-            if (dbInfo != null && dbInfo.BusType == BusType.BUS_NONE)
+            if (dbInfo != null && dbInfo.BusType == BusType.bus_wildcard)
             {
                 MessageBox.Show(mComponent.Control,
                     TextResources.MSG_DB_ALREADY_OPENED,
@@ -305,9 +305,9 @@ namespace Vector.CANalyzer.AssignDB
             
 
             // If the database is already loaded for LIN, don't allow the insertion of additional LIN databases on the channel
-            if (dbInfo != null && dbInfo.BusType == BusType.BUS_LIN)
+            if (dbInfo != null && dbInfo.BusType == BusType.bus_lin)
             {
-                IBusItem currentBusItem = mComponent.Model.ChannelsRoot.GetBus(BusType.BUS_LIN);
+                IBusItem currentBusItem = mComponent.Model.ChannelsRoot.GetBus(BusType.bus_lin);
                 // Channel numbers are 1-based and index the bus's channel list at channel - 1; a
                 // channel beyond the list fails without a message.
                 if (currentBusItem.GetChannels().Count >= channel)
@@ -346,7 +346,7 @@ namespace Vector.CANalyzer.AssignDB
                 dbInfo.ChannelAssignment.AddChannel((ushort)channel);
 
                 // Load as ldf
-                bool loadLinDB = bt == BusType.BUS_LIN;
+                bool loadLinDB = bt == BusType.bus_lin;
 
                 OpenDatabaseResult result2 = mComponent.DatabaseManager.OpenDatabase(dbInfo, loadLinDB);
 
@@ -358,7 +358,7 @@ namespace Vector.CANalyzer.AssignDB
 
                     // For a wildcard only the model mapping is updated; execution then goes on to
                     // the common channel assignment at the end.
-                    if (newBusType == BusType.BUS_NONE)
+                    if (newBusType == BusType.bus_wildcard)
                     {
                         mComponent.DatabaseManager.CloseDatabase(dbInfo.Name);
 
@@ -376,9 +376,9 @@ namespace Vector.CANalyzer.AssignDB
                             dbMapping.NetworkType = bt;
                         }
                     }
-                    else if (newBusType == BusType.BUS_LIN && bt == BusType.BUS_LIN)
+                    else if (newBusType == BusType.bus_lin && bt == BusType.bus_lin)
                     {
-                        IBusItem currentBusItem = mComponent.Model.ChannelsRoot.GetBus(BusType.BUS_LIN);
+                        IBusItem currentBusItem = mComponent.Model.ChannelsRoot.GetBus(BusType.bus_lin);
                         if (currentBusItem.GetChannels().Count >= channel)
                         {
                             IChannelItem currentChannel = currentBusItem.GetChannels()[channel - 1];

@@ -159,7 +159,7 @@ namespace Vector.CANalyzer.AssignDB
             if (newDBMapping == null)
             {
                 newDBMapping = new DatabaseMapping(dbInfo.Name, dbMapping.NetworkType, dbMapping.Channel);
-                mComponent.Model.MappingConfiguration[dbMapping.Name] = newDBMapping;
+                mComponent.Model.MappingConfiguration[newDBMapping.Name] = newDBMapping;
             }
             else
             {

@@ -83,7 +83,7 @@ namespace Vector.CANalyzer.AssignDB
 
             // the Model contains the mapping configuration for AssignDatabase.
             // This information must be updated at first
-            if (NetworkType == BusType.BUSTYPE_NONE)
+            if (NetworkType == BusType.bus_wildcard)
             {
                 mComponent.Model.MappingConfiguration.Rename(Name, newName);
             }

@@ -92,7 +92,7 @@ namespace Vector.CANalyzer.AssignDB
         {
             DatabaseFileType newType = Utils.GetDatabaseFileType(filePath);
 
-            if ((newType != DatabaseFileType.ETH) && (newType != DatabaseFileType.ARXML))
+            if ((newType != DatabaseFileType.XML) && (newType != DatabaseFileType.ARXML))
             {
                 MessageBox.Show(TextResources.MSG_REPLACE_DB_MISMATCHED_FILETYPE,
                                 TextResources.MSG_ERROR,
@@ -103,7 +103,7 @@ namespace Vector.CANalyzer.AssignDB
 
             // The user picks a network from the new file; cancelling the browser leaves the
             // current database unchanged.
-            NetworkBrowserClient client = new NetworkBrowserClient(mComponent, filePath, BusType.BUS_ETHERNET);
+            NetworkBrowserClient client = new NetworkBrowserClient(mComponent, filePath, BusType.bus_ethernet);
             NetworkBrowserComponent networkBrowser = new NetworkBrowserComponent(client);
 
             if (networkBrowser.SelectNetwork(mComponent.Control.Handle))

@@ -32,7 +32,7 @@ namespace Vector.CANalyzer.AssignDB
                 {
                     // Listeners are notified only after the channel mapping was stored, so they
                     // never see a half-assigned database.
-                    mComponent.Host.GetDBManager(DBManagerType.SignalNetwork).TriggerDBChangeNotification();
+                    mComponent.Host.GetDBManager(DBManagerType.None).TriggerDBChangeNotification();
                     return true;
                 }
             }
@@ -59,7 +59,7 @@ namespace Vector.CANalyzer.AssignDB
                 {
                     if (OpenDatabaseByDatabaseInfo(dbInfo, nextChannel))
                     {
-                        mComponent.Host.GetDBManager(DBManagerType.SignalNetwork).TriggerDBChangeNotification();
+                        mComponent.Host.GetDBManager(DBManagerType.None).TriggerDBChangeNotification();
                         return true;
                     }
                 }
@@ -72,7 +72,7 @@ namespace Vector.CANalyzer.AssignDB
                 {
                     if (OpenDatabaseByDatabaseInfo(dbInfo, configuredChannels))
                     {
-                        mComponent.Host.GetDBManager(DBManagerType.SignalNetwork).TriggerDBChangeNotification();
+                        mComponent.Host.GetDBManager(DBManagerType.None).TriggerDBChangeNotification();
                         return true;
                     }
                 }
@@ -80,7 +80,7 @@ namespace Vector.CANalyzer.AssignDB
                 {
                     // Undoes the open done by TryOpenFibexDatabase so a database with no channel
                     // is not left behind.
-                    mComponent.Host.GetDBManager(DBManagerType.SignalNetwork).CloseDatabase(dbInfo.Name);
+                    mComponent.Host.GetDBManager(DBManagerType.None).CloseDatabase(dbInfo.Name);
                     MessageBox.Show(mComponent.Control, TextResources.MSG_OPEN_DB_ERROR_MAX_CHANNELS, TextResources.MSG_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
             }
@@ -106,7 +106,7 @@ namespace Vector.CANalyzer.AssignDB
                 {
                     dbInfo = new DatabaseInfo();
                     dbInfo.FilePath = filePath;
-                    dbInfo.FileType = Vector.COMdbLib.DatabaseFileType.FibexXML;
+                    dbInfo.FileType = Vector.COMdbLib.DatabaseFileType.XML;
                     dbInfo.Name = networkItem.Name;
                     dbInfo.OriginalName = networkItem.Name;
                     dbInfo.BusType = mBusType;
@@ -114,7 +114,7 @@ namespace Vector.CANalyzer.AssignDB
                     // The database is opened with an empty channel mapping; the channel is added
                     // afterwards by OpenDatabaseByDatabaseInfo.
                     OpenDatabaseResult result = mComponent.DatabaseManager.OpenDatabase(dbInfo, false);
-                    return (result == OpenDatabaseResult.Successful);
+                    return (result == OpenDatabaseResult.ODR_OK);
                 }
                 return true;
             }

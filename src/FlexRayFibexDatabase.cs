@@ -48,7 +48,7 @@ namespace Vector.CANalyzer.AssignDB
         /// </summary>
         public bool Move2Channel(IChannelItem channel)
         {
-            if (Utils.GetDatabaseFileType(mParentDB.FileName) == DatabaseFileType.Autosar)
+            if (Utils.GetDatabaseFileType(mParentDB.FileName) == DatabaseFileType.ARXML)
             {
                 if (Utils.ContainsAutosarDatabase(mComponent, channel))
                 {
@@ -60,7 +60,7 @@ namespace Vector.CANalyzer.AssignDB
 
         public bool Add2Channel(IChannelItem channel)
         {
-            if (Utils.GetDatabaseFileType(mParentDB.FileName) == DatabaseFileType.Autosar)
+            if (Utils.GetDatabaseFileType(mParentDB.FileName) == DatabaseFileType.ARXML)
             {
                 if (Utils.ContainsAutosarDatabase(mComponent, channel))
                 {
@@ -72,7 +72,7 @@ namespace Vector.CANalyzer.AssignDB
             this.Database.ChannelAssignment.AddChannel((ushort)channel.ChannelNumber);
             bool retVal = mComponent.DatabaseManager.SetChannelAssignment(this.Database.Name, this.Database.ChannelAssignment);
             // Notifies even when the assignment failed, so the views reload from the manager.
-            mComponent.TriggerDBChangedNotification(DBManagerType.SignalNetwork);
+            mComponent.TriggerDBChangedNotification(DBManagerType.None);
             if (retVal)
             {
                 mComponent.SetModified();
@@ -84,12 +84,12 @@ namespace Vector.CANalyzer.AssignDB
         {
             // Only FIBEX XML or AUTOSAR files may replace this database. The user then picks the
             // FlexRay network inside the file.
-            if ((Utils.GetDatabaseFileType(filePath) != DatabaseFileType.FibexXML) && (Utils.GetDatabaseFileType(filePath) != DatabaseFileType.Autosar))
+            if ((Utils.GetDatabaseFileType(filePath) != DatabaseFileType.XML) && (Utils.GetDatabaseFileType(filePath) != DatabaseFileType.ARXML))
             {
                 MessageBox.Show(TextResources.MSG_REPLACE_DB_MISMATCHED_FILETYPE, TextResources.MSG_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
             }
-            NetworkBrowserClient networkBrowserClient = new NetworkBrowserClient(mComponent, filePath, BusType.FlexRay);
+            NetworkBrowserClient networkBrowserClient = new NetworkBrowserClient(mComponent, filePath, BusType.bus_flexray);
             NetworkBrowser.NetworkBrowserComponent networkBrowserComponent = new NetworkBrowser.NetworkBrowserComponent(networkBrowserClient);
             if (networkBrowserComponent.SelectNetwork(mComponent.Control.Handle))
             {
@@ -104,7 +104,7 @@ namespace Vector.CANalyzer.AssignDB
             bool bRetVal = mComponent.DatabaseManager.CloseDatabase(this.Database.Name);
             if (fireNotification)
             {
-                mComponent.TriggerDBChangedNotification(DBManagerType.SignalNetwork);
+                mComponent.TriggerDBChangedNotification(DBManagerType.None);
             }
             if (bRetVal)
             {
@@ -132,7 +132,7 @@ namespace Vector.CANalyzer.AssignDB
 
             if (fireNotification)
             {
-                mComponent.TriggerDBChangedNotification(DBManagerType.SignalNetwork);
+                mComponent.TriggerDBChangedNotification(DBManagerType.None);
             }
             if (retVal)
             {

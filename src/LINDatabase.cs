@@ -6,7 +6,6 @@ using Vector.CANalyzer.Database;
 
 namespace Vector.CANalyzer.AssignDB
 {
-    enum DataBaseFileType { DBC, LDF, None };
     /// <summary>
     /// Represents a view item for LIN database assigned to a certain channel.
     /// A View Item associates a database and a channel.
@@ -77,7 +76,7 @@ namespace Vector.CANalyzer.AssignDB
                 this.Database.ChannelAssignment.AddChannel((ushort)channel.ChannelNumber);
                 bool result = mComponent.DatabaseManager.SetChannelAssignment(this.Database.Name, this.Database.ChannelAssignment);
                 // The change notification fires whether or not the assignment succeeded.
-                mComponent.TriggerDBChangedNotification(DBManagerType.DBMgrTypeDatabaseManager);
+                mComponent.TriggerDBChangedNotification(DBManagerType.None);
                 if (result)
                 {
                     mComponent.SetModified();
@@ -108,7 +107,7 @@ namespace Vector.CANalyzer.AssignDB
             bool result = mComponent.DatabaseManager.CloseDatabase(this.Database.Name);
             if (fireNotification)
             {
-                mComponent.TriggerDBChangedNotification(DBManagerType.DBMgrTypeDatabaseManager);
+                mComponent.TriggerDBChangedNotification(DBManagerType.None);
             }
 
             if (result)
@@ -133,7 +132,7 @@ namespace Vector.CANalyzer.AssignDB
                 bool result = mComponent.DatabaseManager.SetChannelAssignment(this.Database.Name, this.Database.ChannelAssignment);
                 if(fireNotification)
                 {
-                    mComponent.TriggerDBChangedNotification(DBManagerType.DBMgrTypeDatabaseManager);
+                    mComponent.TriggerDBChangedNotification(DBManagerType.None);
                 }
                 if (result)
                 {

@@ -22,7 +22,7 @@ namespace Vector.CANalyzer.AssignDB
             //
             // check for existing database assignment
             //
-            IBusItem bus = mComponent.Model.ChannelsRoot.GetBus(BusType.Lin);
+            IBusItem bus = mComponent.Model.ChannelsRoot.GetBus(BusType.bus_lin);
             // Channel is 1-based; a channel beyond the configured LIN channels fails without a
             // message.
             if (bus.GetChannels().Count >= channel)
@@ -44,7 +44,7 @@ namespace Vector.CANalyzer.AssignDB
             {
                 if (OpenDatabaseByDatabaseInfo(dbInfo, channel))
                 {
-                    mComponent.Host.GetDBManager(DBManagerType.SignalNetwork).TriggerDBChangeNotification();
+                    mComponent.Host.GetDBManager(DBManagerType.None).TriggerDBChangeNotification();
                     return true;
                 }
             }
@@ -66,13 +66,13 @@ namespace Vector.CANalyzer.AssignDB
             {
                 dbInfo = new DatabaseInfo();
                 dbInfo.FilePath = fileName;
-                dbInfo.FileType = DatabaseFileType.Ldf;
+                dbInfo.FileType = DatabaseFileType.LDF;
                 dbInfo.Name = "";
                 dbInfo.OriginalName = "";
-                dbInfo.BusType = BusType.Lin;
+                dbInfo.BusType = BusType.bus_lin;
                 dbInfo.ChannelAssignment = new ChannelMapping();
                 OpenDatabaseResult result = mComponent.DatabaseManager.OpenDatabase(dbInfo, true);
-                return (result == OpenDatabaseResult.Successful);
+                return (result == OpenDatabaseResult.ODR_OK);
             }
             return true;
         }
@@ -89,7 +89,7 @@ namespace Vector.CANalyzer.AssignDB
                 //
                 // check for existing database assignment at this channel
                 //
-                IBusItem bus = mComponent.Model.ChannelsRoot.GetBus(BusType.Lin);
+                IBusItem bus = mComponent.Model.ChannelsRoot.GetBus(BusType.bus_lin);
                 // Checked again here because OpenDatabase(fileName) reaches this without the check
                 // in the three-argument overload.
                 if (bus.GetChannels().Count >= channel)
@@ -97,7 +97,7 @@ namespace Vector.CANalyzer.AssignDB
                     IChannelItem targetChannel = bus.GetChannels()[channel - 1];
                     foreach (IDatabaseItem d in targetChannel.GetDatabases())
                     {
-                        if (Utils.GetDatabaseFileType(d.Database.FileName) == DatabaseFileType.Ldf)
+                        if (Utils.GetDatabaseFileType(d.Database.FileName) == DatabaseFileType.LDF)
                         {
                             System.Windows.Forms.MessageBox.Show(mComponent.Control, TextResources.MSG_ERROR_OPEN_LIN_DATABASE_CONFLICT, TextResources.MSG_OPEN_DB_ERROR, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
                             return false;
@@ -125,24 +125,24 @@ namespace Vector.CANalyzer.AssignDB
                 {
                     if (OpenDatabaseByDatabaseInfo(dbInfo, nextChannel))
                     {
-                        mComponent.Host.GetDBManager(DBManagerType.SignalNetwork).TriggerDBChangeNotification();
+                        mComponent.Host.GetDBManager(DBManagerType.None).TriggerDBChangeNotification();
                         return true;
                     }
                 }
                 int configuredChannels = 1;
                 // Uses the LIN bus type directly, unlike the FIBEX loader, which uses the bus type
                 // from its constructor.
-                if (mComponent.IncrementConfiguredChannels(BusType.Lin, ref configuredChannels))
+                if (mComponent.IncrementConfiguredChannels(BusType.bus_lin, ref configuredChannels))
                 {
                     if (OpenDatabaseByDatabaseInfo(dbInfo, configuredChannels))
                     {
-                        mComponent.Host.GetDBManager(DBManagerType.SignalNetwork).TriggerDBChangeNotification();
+                        mComponent.Host.GetDBManager(DBManagerType.None).TriggerDBChangeNotification();
                         return true;
                     }
                 }
                 else
                 {
-                    mComponent.Host.GetDBManager(DBManagerType.SignalNetwork).CloseDatabase(dbInfo.Name);
+                    mComponent.Host.GetDBManager(DBManagerType.None).CloseDatabase(dbInfo.Name);
                     MessageBox.Show(mComponent.Control, TextResources.MSG_OPEN_DB_ERROR_MAX_CHANNELS, TextResources.MSG_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
             }

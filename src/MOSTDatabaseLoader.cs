@@ -30,19 +30,19 @@ namespace Vector.CANalyzer.AssignDB
             {
                 dbInfo = new DatabaseInfo();
                 dbInfo.FilePath = fileName;
-                dbInfo.FileType = DatabaseFileType.Fcat;
+                dbInfo.FileType = DatabaseFileType.XML;
                 dbInfo.Name = "";
                 dbInfo.OriginalName = "";
-                dbInfo.BusType = BusType.Most;
+                dbInfo.BusType = BusType.bus_most;
                 dbInfo.ChannelAssignment = new ChannelMapping();
                 // With no MOST channel configured yet, one is created first so channel 1 exists
                 // for the initial mapping.
                 if (channel == 0)
                 {
-                    if (mComponent.GetConfiguredChannels(BusType.Most) == 0)
+                    if (mComponent.GetConfiguredChannels(BusType.bus_most) == 0)
                     {
                         int tmp = 0;
-                        if (mComponent.IncrementConfiguredChannels(BusType.Most, ref tmp) == false)
+                        if (mComponent.IncrementConfiguredChannels(BusType.bus_most, ref tmp) == false)
                         {
                             return false;
                         }
@@ -54,7 +54,7 @@ namespace Vector.CANalyzer.AssignDB
                     dbInfo.ChannelAssignment.AddChannel((ushort)channel);
                 }
                 OpenDatabaseResult result = mComponent.DatabaseManagerMostFCat.OpenDatabase(dbInfo, false);
-                if (result != OpenDatabaseResult.Successful)
+                if (result != OpenDatabaseResult.ODR_OK)
                 {
                     MessageBox.Show(mComponent.Control, TextResources.MSG_ERROR_NO_FCAT_FILE, TextResources.MSG_OPEN_DB_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return false;
@@ -76,7 +76,7 @@ namespace Vector.CANalyzer.AssignDB
             {
                 // Example: with 3 configured MOST channels the catalog ends up mapped to channels
                 // 1, 2 and 3.
-                for (int i = 1; i <= mComponent.GetConfiguredChannels(BusType.Most); i++)
+                for (int i = 1; i <= mComponent.GetConfiguredChannels(BusType.bus_most); i++)
                 {
                     dbInfo.ChannelAssignment.AddChannel((ushort)i);
                 }
@@ -94,7 +94,7 @@ namespace Vector.CANalyzer.AssignDB
         {
             if (OpenFCat(fileName, channel))
             {
-                mComponent.TriggerDBChangedNotification(DBManagerType.Most);
+                mComponent.TriggerDBChangedNotification(DBManagerType.DBManager_MostFCat);
                 return true;
             }
             return false;
@@ -109,7 +109,7 @@ namespace Vector.CANalyzer.AssignDB
         {
             if (OpenFCat(fileName, 0))
             {
-                mComponent.TriggerDBChangedNotification(DBManagerType.Most);
+                mComponent.TriggerDBChangedNotification(DBManagerType.DBManager_MostFCat);
                 return true;
             }
             return false;
@@ -170,9 +170,9 @@ namespace Vector.CANalyzer.AssignDB
             bool RetVal = mComponent.DatabaseManagerMostFCat.SetChannelAssignment(this.Database.Name, cm);
             // The database container is rebuilt before notifying, so listeners see the new channel
             // layout.
-            mComponent.UpdateDatabaseContainer(DBManagerType.Most);
+            mComponent.UpdateDatabaseContainer(DBManagerType.DBManager_MostFCat);
 
-            mComponent.TriggerDBChangedNotification(DBManagerType.Most);
+            mComponent.TriggerDBChangedNotification(DBManagerType.DBManager_MostFCat);
             if (RetVal)
             {
                 mComponent.SetModified();
@@ -184,8 +184,8 @@ namespace Vector.CANalyzer.AssignDB
         {
             this.Database.ChannelAssignment.AddChannel((ushort)channel.ChannelNumber);
             bool retVal = mComponent.DatabaseManagerMostFCat.SetChannelAssignment(this.Database.Name, this.Database.ChannelAssignment);
-            mComponent.UpdateDatabaseContainer(DBManagerType.Most);
-            mComponent.TriggerDBChangedNotification(DBManagerType.Most);
+            mComponent.UpdateDatabaseContainer(DBManagerType.DBManager_MostFCat);
+            mComponent.TriggerDBChangedNotification(DBManagerType.DBManager_MostFCat);
             if (retVal)
             {
                 mComponent.SetModified();
@@ -195,7 +195,7 @@ namespace Vector.CANalyzer.AssignDB
 
         public bool ReplaceDatabase(string filePath)
         {
-            if (Utils.GetDatabaseFileType(filePath) != DatabaseFileType.Fcat)
+            if (Utils.GetDatabaseFileType(filePath) != DatabaseFileType.XML)
             {
                 MessageBox.Show(TextResources.MSG_REPLACE_DB_MISMATCHED_FILETYPE, TextResources.MSG_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
@@ -210,10 +210,10 @@ namespace Vector.CANalyzer.AssignDB
             }
             dbInfo = new DatabaseInfo();
             dbInfo.FilePath = filePath;
-            dbInfo.FileType = DatabaseFileType.Fcat;
+            dbInfo.FileType = DatabaseFileType.XML;
             dbInfo.Name = "";
             dbInfo.OriginalName = "";
-            dbInfo.BusType = BusType.Most;
+            dbInfo.BusType = BusType.bus_most;
             dbInfo.ChannelAssignment = new ChannelMapping();
             // The replacement takes over the exact channel bitmask of the database it replaces.
             dbInfo.ChannelAssignment.SetBitMask(this.Database.ChannelAssignment.GetBitMask());
@@ -225,7 +225,7 @@ namespace Vector.CANalyzer.AssignDB
             bool bRetVal = mComponent.DatabaseManagerMostFCat.CloseDatabase(this.Database.Name);
             if (fireNotification)
             {
-                mComponent.TriggerDBChangedNotification(DBManagerType.Most);
+                mComponent.TriggerDBChangedNotification(DBManagerType.DBManager_MostFCat);
             }
             return bRetVal;
         }
@@ -240,8 +240,8 @@ namespace Vector.CANalyzer.AssignDB
             bool retVal = mComponent.DatabaseManagerMostFCat.SetChannelAssignment(this.Database.Name, this.Database.ChannelAssignment);
             if (fireNotification)
             {
-                mComponent.UpdateDatabaseContainer(DBManagerType.Most);
-                mComponent.TriggerDBChangedNotification(DBManagerType.Most);
+                mComponent.UpdateDatabaseContainer(DBManagerType.DBManager_MostFCat);
+                mComponent.TriggerDBChangedNotification(DBManagerType.DBManager_MostFCat);
             }
             return retVal;
         }

@@ -186,7 +186,7 @@ namespace Vector.CANalyzer.AssignDB
                 channelsNode.Nodes.Add(busNode);
                 mTreeNodeMap[bus] = busNode;
                 // add channels or databases
-                if(NetworkType.NW_SYSTEMVARIABLE == bus.NetworkType)
+                if(BusType.NW_SYSTEMVARIABLE == bus.NetworkType)
                 {
                     // only database
                     System.Collections.Generic.List<IDatabaseItem> allDatabases = bus.GetDatabases();

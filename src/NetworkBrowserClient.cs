@@ -29,8 +29,8 @@ namespace Vector.CANalyzer.AssignDB
             mComponent = component;
             mFilePath = filePath;
             mBusTypes = new List<BusType>();
-            mBusTypes.Add(BusType.Can);
-            mBusTypes.Add(BusType.FlexRay);
+            mBusTypes.Add(BusType.bus_can);
+            mBusTypes.Add(BusType.bus_flexray);
         }
 
         public List<BusType> GetBusTypes()

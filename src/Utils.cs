@@ -302,8 +302,8 @@ namespace Vector.CANalyzer.AssignDB
             // Opens the file with a separate COMdbLib manager only to inspect it. The database is
             // closed again only when the open succeeded.
             IDBManager dbMgr = COMdbLibModule.CreateDBManager();
-            IDatabase db = null;
-            if (OpenDatabaseResult.odr_Success == dbMgr.OpenDatabase(fileName, out db))
+            Vector.COMdbLib.IDatabase db = null;
+            if (OpenDatabaseResult.ODR_OK == dbMgr.OpenDatabase(fileName, out db))
             {
                 if (db.DBNetwork != null)
                 {
@@ -397,7 +397,7 @@ namespace Vector.CANalyzer.AssignDB
             // Nothing from the old assignment has been touched yet, so a failed open leaves the
             // old database in place.
             OpenDatabaseResult result = mComponent.DatabaseManager.OpenDatabase(dbInfo, false);
-            if (result != OpenDatabaseResult.odr_Success)
+            if (result != OpenDatabaseResult.ODR_OK)
             {
                 return false;
             }
