@@ -73,8 +73,8 @@ namespace Host
             }
             mProvider = provider;
             mPanel = provider.Control;
-            // Under Mono, F1 reaches the panel's help handler only through this stand-in.
-            Stubs.HelpRequests.Bubble(mPanel);
+            // Under Mono, F1 help and the tree's context menus behave as on Windows only with this stand-in.
+            Stubs.WindowsBehaviour.Apply(mPanel);
             mPanel.Dock = DockStyle.Fill;
             Controls.Add(mPanel);
             mPanel.BringToFront();

@@ -37,7 +37,7 @@ namespace Vector.CANalyzer.AssignDB.Tests
         {
             Provider = provider;
             Control.CreateControl();
-            Stubs.HelpRequests.Bubble(Control);
+            Stubs.WindowsBehaviour.Apply(Control);
         }
 
         public MainControl Control { get { return (MainControl)Provider.Control; } }
