@@ -248,7 +248,6 @@ namespace Vector.CANalyzer.DatabaseUtils
 
     public interface IDBNetwork
     {
-        string Name { get; }
     }
 
     /// <summary>
@@ -275,7 +274,7 @@ namespace Vector.CANalyzer.DatabaseUtils
                 {
                     if (dbInfo.BusType == channel.BusType && dbInfo.ChannelAssignment.MatchesChannelNumber((ushort)channel.Channel))
                     {
-                        networks.Add(new DBNetwork(dbInfo.Name));
+                        networks.Add(new DBNetwork());
                     }
                 }
             }
@@ -288,12 +287,6 @@ namespace Vector.CANalyzer.DatabaseUtils
 
         private class DBNetwork : IDBNetwork
         {
-            public DBNetwork(string name)
-            {
-                Name = name;
-            }
-
-            public string Name { get; private set; }
         }
     }
 }
