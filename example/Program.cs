@@ -105,7 +105,6 @@ namespace Host
                     SetProvider((AssignDatabaseProvider)new ConfigurationStore(mApplication).Open(dialog.FileName));
                 }
             }
-            UpdateTitle();
         }
 
         private void OnSave(object sender, EventArgs e)
@@ -118,7 +117,6 @@ namespace Host
                     mApplication.HostConfiguration.Modified = false;
                 }
             }
-            UpdateTitle();
         }
 
         private void OnStart(object sender, EventArgs e)
