@@ -209,9 +209,9 @@ namespace Vector.CANalyzer.AssignDB
                         // channel type is defined by the database. Channel number by the mapping configuration
                         IDatabaseItem dbPresenter = null;
                         // Creates any missing channels up to this number; for a number of 0 or
-                        // above the maximum this is null, so the presenter constructors below
-                        // receive a null channel.
+                        // above the maximum this is null, and the database is not shown there.
                         IChannelItem chnl = bus.CreateChannels(channelNumber);
+                        if (chnl == null) continue;
 
                         // The presenter class depends on bus and file type; combinations not
                         // listed here leave dbPresenter null and the database is not shown on that
@@ -407,7 +407,7 @@ namespace Vector.CANalyzer.AssignDB
             if (!Utils.IsValidAliasName(newName))
                 return false;
 
-            if (mApplication.AssignDBHost.GetDBManager(DBManagerType.None).RenameDatabase(db.Database.Name, newName))
+            if (mApplication.AssignDBHost.GetDBManager(db.Database.ManagerType).RenameDatabase(db.Database.Name, newName))
             {
                 mComponent.SetModified();
                 return true;
@@ -464,7 +464,10 @@ namespace Vector.CANalyzer.AssignDB
                     i++;
                 }
                 if (mComponent.DatabaseManager.MoveDatabase(movedDB, i))
+                {
                     mComponent.SetModified();
+                    return true;
+                }
             }
             return false;
         }

@@ -36,6 +36,9 @@ namespace Vector.CANalyzer.AssignDB
                     mComponent.Host.GetDBManager(DBManagerType.None).TriggerDBChangeNotification();
                     return true;
                 }
+                // A network opened by this call and refused on the channel is closed again.
+                if (dbInfo.ChannelAssignment.GetBitMask() == 0)
+                    mComponent.Host.GetDBManager(DBManagerType.None).CloseDatabase(dbInfo.Name);
             }
             return false;
         }
@@ -73,8 +76,9 @@ namespace Vector.CANalyzer.AssignDB
                 else
                 {
                     // The database may already have been opened by the network selection, so it is
-                    // closed again when no channel can be added.
-                    mComponent.Host.GetDBManager(DBManagerType.None).CloseDatabase(dbInfo.Name);
+                    // closed again when no channel can be added, unless it has channels already.
+                    if (dbInfo.ChannelAssignment.GetBitMask() == 0)
+                        mComponent.Host.GetDBManager(DBManagerType.None).CloseDatabase(dbInfo.Name);
                     MessageBox.Show(mComponent.Control, TextResources.MSG_OPEN_DB_ERROR_MAX_CHANNELS, TextResources.MSG_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
             }
@@ -109,7 +113,8 @@ namespace Vector.CANalyzer.AssignDB
                 }
                 else
                 {
-                    mComponent.Host.GetDBManager(DBManagerType.None).CloseDatabase(dbInfo.Name);
+                    if (dbInfo.ChannelAssignment.GetBitMask() == 0)
+                        mComponent.Host.GetDBManager(DBManagerType.None).CloseDatabase(dbInfo.Name);
                     MessageBox.Show(mComponent.Control, TextResources.MSG_OPEN_DB_ERROR_MAX_CHANNELS, TextResources.MSG_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
             }

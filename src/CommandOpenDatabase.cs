@@ -304,12 +304,12 @@ namespace Vector.CANalyzer.AssignDB
             string DBfileName = fileDialog.BrowseDatabaseFile();
             if (DBfileName.Length > 0)
             {
-                // Opened with BUSTYPE_NONE and a channel of -1. The result is not checked, and the
-                // configuration is not flagged as modified here.
+                // Opened with BUSTYPE_NONE and a channel of -1; the configuration is flagged as
+                // modified when the file opened.
                 IDBLoader loader = mComponent.Model.CreateDatabaseLoader(DBfileName, BusType.bus_wildcard);
-                if (loader != null)
+                if (loader != null && loader.OpenDatabase(DBfileName, BusType.bus_wildcard, -1))
                 {
-                    loader.OpenDatabase(DBfileName, BusType.bus_wildcard, -1);
+                    mComponent.SetModified();
                 }
             }
         }

@@ -102,12 +102,13 @@ namespace Vector.CANalyzer.AssignDB
         }
 
         /// <summary>
-        /// The old name must exist, because the lookup returns null otherwise. The key is removed
-        /// and re-added so the dictionary key stays equal to the mapping's Name.
+        /// An old name without a mapping changes nothing. The key is removed and re-added so the
+        /// dictionary key stays equal to the mapping's Name.
         /// </summary>
         internal void Rename(string oldName, string newName)
         {
             Vector.CANalyzer.AssignDB.DatabaseMapping dbMapping = this[oldName];
+            if (dbMapping == null) return;
             dbMapping.Name = newName;
             mDBMapping.Remove(oldName);
             mDBMapping[newName] = dbMapping;

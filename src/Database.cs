@@ -82,7 +82,8 @@ namespace Vector.CANalyzer.AssignDB
             if (false == Utils.IsValidAliasName(newName)) { return false; }        
 
             // the Model contains the mapping configuration for AssignDatabase.
-            // This information must be updated at first
+            // This information must be updated at first; a mapping it replaces is kept aside.
+            DatabaseMapping replacedMapping = mComponent.Model.MappingConfiguration[newName];
             if (NetworkType == BusType.bus_wildcard)
             {
                 mComponent.Model.MappingConfiguration.Rename(Name, newName);
@@ -93,6 +94,12 @@ namespace Vector.CANalyzer.AssignDB
             {
                 mComponent.SetModified();
                 return true;
+            }
+            // A refused name gives the mappings back to their databases.
+            if (NetworkType == BusType.bus_wildcard)
+            {
+                mComponent.Model.MappingConfiguration.Rename(newName, Name);
+                if (replacedMapping != null) mComponent.Model.MappingConfiguration[newName] = replacedMapping;
             }
             return false;
         }

@@ -142,9 +142,8 @@ namespace Vector.CANalyzer.AssignDB
             }
 
             this.Database.ChannelAssignment.RemoveChannel((ushort)ch.ChannelNumber);
-            mComponent.DatabaseManager.SetChannelAssignment(this.Database.Name,
+            success = mComponent.DatabaseManager.SetChannelAssignment(this.Database.Name,
                                                             this.Database.ChannelAssignment);
-            success = true;
             if (fireNotification)
             {
                 mComponent.TriggerDBChangedNotification();

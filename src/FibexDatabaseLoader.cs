@@ -79,8 +79,9 @@ namespace Vector.CANalyzer.AssignDB
                 else
                 {
                     // Undoes the open done by TryOpenFibexDatabase so a database with no channel
-                    // is not left behind.
-                    mComponent.Host.GetDBManager(DBManagerType.None).CloseDatabase(dbInfo.Name);
+                    // is not left behind; an open database that has channels stays.
+                    if (dbInfo.ChannelAssignment.GetBitMask() == 0)
+                        mComponent.Host.GetDBManager(DBManagerType.None).CloseDatabase(dbInfo.Name);
                     MessageBox.Show(mComponent.Control, TextResources.MSG_OPEN_DB_ERROR_MAX_CHANNELS, TextResources.MSG_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
             }

@@ -126,9 +126,7 @@ namespace Vector.CANalyzer.AssignDB
                 return CloseDatabase(fireNotification);
             }
             this.Database.ChannelAssignment.RemoveChannel((ushort)ch.ChannelNumber);
-            // The result of storing the mapping is ignored, so this path always reports success.
-            mComponent.DatabaseManager.SetChannelAssignment(this.Database.Name, this.Database.ChannelAssignment);
-            retVal = true;
+            retVal = mComponent.DatabaseManager.SetChannelAssignment(this.Database.Name, this.Database.ChannelAssignment);
 
             if (fireNotification)
             {

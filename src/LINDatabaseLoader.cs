@@ -142,7 +142,8 @@ namespace Vector.CANalyzer.AssignDB
                 }
                 else
                 {
-                    mComponent.Host.GetDBManager(DBManagerType.None).CloseDatabase(dbInfo.Name);
+                    if (dbInfo.ChannelAssignment.GetBitMask() == 0)
+                        mComponent.Host.GetDBManager(DBManagerType.None).CloseDatabase(dbInfo.Name);
                     MessageBox.Show(mComponent.Control, TextResources.MSG_OPEN_DB_ERROR_MAX_CHANNELS, TextResources.MSG_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
             }

@@ -100,6 +100,9 @@ namespace Vector.CANalyzer.AssignDB
 #region Control Data
 		private const int SB_HORZ = 0;
 		private const int SB_VERT = 1;
+		private const int SB_THUMBPOSITION = 4;
+		private const int WM_HSCROLL = 0x114;
+		private const int WM_VSCROLL = 0x115;
 
 		/// <summary>
 		/// Takes the handle as an int, so the callers cast the window handle; on a 64-bit process a
@@ -144,13 +147,14 @@ namespace Vector.CANalyzer.AssignDB
         }
 
         /// <summary>
-        /// Only moves the scroll bars; the tree content is expected to follow once EndUpdate
-        /// repaints.
+        /// Moves the scroll bars, then scrolls the tree content to the same thumb positions.
         /// </summary>
         void SetTreeViewScrollPos(TreeView treeView, Point scrollPosition)
         {
             SetScrollPos(treeView.Handle, SB_HORZ, scrollPosition.X, true);
             SetScrollPos(treeView.Handle, SB_VERT, scrollPosition.Y, true);
+            Win32.SendMessage(treeView.Handle, WM_HSCROLL, (IntPtr)(SB_THUMBPOSITION | (scrollPosition.X << 16)), IntPtr.Zero);
+            Win32.SendMessage(treeView.Handle, WM_VSCROLL, (IntPtr)(SB_THUMBPOSITION | (scrollPosition.Y << 16)), IntPtr.Zero);
         }
 #endregion
 
@@ -174,8 +178,9 @@ namespace Vector.CANalyzer.AssignDB
             TreeNode channelsNode = new TreeNode();
             DrawTreeNode(channelsNode, Model.ChannelsRoot);
             mTreeView.Nodes.Add(channelsNode);
-            // The maps let a model item be found by its tree node, and are overwritten, not
-            // cleared, on each reload, so entries for removed items remain.
+            // The map lets a model item be found by its tree node; it is cleared on each reload,
+            // so no entries for removed items remain.
+            mTreeNodeMap.Clear();
             mTreeNodeMap[Model.ChannelsRoot] = channelsNode;
             // add buses
             System.Collections.Generic.List<IBusItem> allBuses = Model.ChannelsRoot.GetBuses();
@@ -538,7 +543,8 @@ namespace Vector.CANalyzer.AssignDB
                     if (presObj.GetCommands(commands))
                     {
                         // The menu is built on right click and attached to the node, so the tree
-                        // view shows it for that node.
+                        // view shows it for that node; the node's previous menu is disposed.
+                        if (e.Node.ContextMenuStrip != null) e.Node.ContextMenuStrip.Dispose();
                         e.Node.ContextMenuStrip = MenuCommands.CreateContextMenu(commands);
                     }
                 }            

@@ -126,10 +126,10 @@ namespace Vector.CANalyzer.AssignDB
         protected override void Dispose(bool disposing)
         {
             // Handlers are unregistered only when components exist, which InitializeComponent
-            // always creates.
+            // always creates, and when Init registered them.
             if (disposing && (components != null))
             {
-                UnregisterEventHandler();
+                if (mComponent != null) UnregisterEventHandler();
                 components.Dispose();
             }
             base.Dispose(disposing);

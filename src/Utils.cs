@@ -353,7 +353,7 @@ namespace Vector.CANalyzer.AssignDB
                     // removed from it. When it serves this channel alone, it is closed outright.
                     if (!oldDb.Database.ChannelAssignment.IsSingleChannel())
                     {
-                        DatabaseInfo oldLinkedDbInfo = string.IsNullOrEmpty(networkName) ? Utils.FindDatabase(mComponent.DatabaseManager, oldDb.Database.FileName) : Utils.FindDatabase(mComponent.DatabaseManager, oldDb.Database.Name, oldDb.Database.FileName);
+                        DatabaseInfo oldLinkedDbInfo = string.IsNullOrEmpty(networkName) ? Utils.FindDatabase(mComponent.DatabaseManager, oldDb.Database.FileName) : Utils.FindDatabase(mComponent.DatabaseManager, oldDb.Database.OriginalName, oldDb.Database.FileName);
                         if (oldLinkedDbInfo != null)
                         {
                             // remove channel from the existing database assignment that is going to be replaced

@@ -8,6 +8,7 @@ using System.Runtime.Serialization;
 using System.Windows.Forms;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Grid;
+using Vector.CANalyzer.Database;
 using Vector.CANalyzer.Serialization;
 using Xunit;
 
@@ -83,6 +84,8 @@ namespace Vector.CANalyzer.AssignDB.Tests
                 Tree(panel).SelectedNode = db;
                 Assert.Equal(new[] { "Alias=engine", "Database File=engine.dbc", "Database Path=" + file }, GridRows(panel));
             }
+            // A detail grid closed before Init is disposed without the model.
+            new PropertiesControl().Dispose();
         }
 
         [Fact]
@@ -201,6 +204,23 @@ namespace Vector.CANalyzer.AssignDB.Tests
         }
 
         [Fact]
+        public void Job05_ReplaceOnOneChannelOfARenamedDatabase()
+        {
+            using (Panel panel = new Panel())
+            {
+                string x = panel.File("x.arxml", Panel.Arxml("CAN-CLUSTER", "X"));
+                string y = panel.File("y.arxml", Panel.Arxml("CAN-CLUSTER", "Y"));
+                Assert.True(panel.Model.CreateDatabaseLoader(x, BusType.bus_can).OpenDatabase(x, BusType.bus_can, 1));
+                Assert.True(panel.Model.CreateDatabaseLoader(x, BusType.bus_can).OpenDatabase(x, BusType.bus_can, 2));
+                Assert.True(panel.Model.CreateDatabaseLoader(y, BusType.bus_can).OpenDatabase(y, BusType.bus_can));
+                Assert.True(panel.Item("X").Database.Rename("Renamed"));
+
+                Assert.True(panel.Channel(BusType.bus_can, 1).GetDatabases()[0].ReplaceDatabase(y));
+                Assert.Equal("1:Y | 2:Renamed | 3:Y", panel.Tree(BusType.bus_can));
+            }
+        }
+
+        [Fact]
         public void Job06_EditorIsAskedAndARefusalIsShown()
         {
             using (Panel panel = new Panel())
@@ -268,7 +288,7 @@ namespace Vector.CANalyzer.AssignDB.Tests
                 IDatabaseItem a = panel.Channel(BusType.bus_can, 2).GetDatabases()[0];
                 IDatabaseItem b = panel.Channel(BusType.bus_can, 2).GetDatabases()[1];
                 Assert.True(a.IsValidDropTarget(b));
-                a.MoveItem(b);
+                Assert.True(a.MoveItem(b));
                 Assert.Equal("1:b | 2:b,a", panel.Tree(BusType.bus_can));
 
                 Assert.True(panel.Root.IsValidDropTarget(panel.Item("a")));
@@ -400,6 +420,13 @@ namespace Vector.CANalyzer.AssignDB.Tests
                 Assert.IsType<UnconfiguredChannel>(panel.Channel(BusType.bus_can, 2));
                 Assert.Equal("motor@1", selected());
                 Assert.Equal(5, Tree(panel).Nodes[0].Nodes[0].Nodes.Count + Tree(panel).Nodes[0].Nodes[0].Nodes[0].Nodes.Count + 1);
+
+                // A channel above the bus maximum is left out of the tree.
+                DatabaseInfo info = panel.Manager.GetDatabases().Single();
+                info.ChannelAssignment.AddChannel((ushort)(AssignDBHost.MaxChannels + 1));
+                panel.Manager.SetChannelAssignment(info.Name, info.ChannelAssignment);
+                panel.Manager.TriggerDBChangeNotification();
+                Assert.Equal("1:motor | 2: | 3:motor", panel.Tree(BusType.bus_can));
             }
         }
 

@@ -95,6 +95,16 @@ namespace Vector.CANalyzer.AssignDB.Tests
                 Assert.Equal(new[] { TextResources.MSG_OPEN_DB_ERROR_MAX_CHANNELS }, panel.Messages);
                 Assert.Equal(AssignDBHost.MaxChannels, panel.Bus(BusType.bus_can).GetChannels().Count);
                 Assert.Null(panel.Bus(BusType.bus_can).CreateChannels(AssignDBHost.MaxChannels + 1));
+
+                // A network open on every channel stays open when no channel can be added for it.
+                string fibex = panel.File("fr.xml", Panel.Fibex("FlexRay", "F"));
+                panel.Application.Host.SetConfiguredChannels(BusType.bus_flexray, AssignDBHost.MaxChannels);
+                for (int i = 1; i <= AssignDBHost.MaxChannels; i++)
+                {
+                    Assert.True(panel.Model.CreateDatabaseLoader(fibex, BusType.bus_flexray).OpenDatabase(fibex, BusType.bus_flexray, i));
+                }
+                Assert.False(panel.Answer(() => panel.Model.CreateDatabaseLoader(fibex, BusType.bus_flexray).OpenDatabase(fibex, BusType.bus_flexray)));
+                Assert.Equal(AssignDBHost.MaxChannels, panel.Manager.GetDatabases().Single(db => db.Name == "F").ChannelAssignment.GetAllChannels().Count());
             }
         }
 
@@ -108,10 +118,18 @@ namespace Vector.CANalyzer.AssignDB.Tests
                 Assert.Equal(3, panel.Item("wild").Channel.ChannelNumber);
                 Assert.Equal(3, panel.Model.MappingConfiguration["wild"].Channel);
 
-                // A renamed wildcard keeps its mapping under the new name.
+                // A renamed wildcard keeps its mapping under the new name; a refused name, here
+                // another wildcard's, leaves both mappings as they were.
+                Assert.True(panel.Root.DropFile(panel.File("other.dbc", Panel.Dbc(null))));
+                Assert.False(panel.Item("wild").Database.Rename("other"));
+                panel.Manager.TriggerDBChangeNotification();
+                Assert.Equal("1: | 2: | 3:wild | 4:other", panel.Tree(BusType.bus_can));
+                panel.Item("other").CloseDatabase(true);
                 Assert.True(panel.Item("wild").Database.Rename("renamed"));
                 Assert.Null(panel.Model.MappingConfiguration["wild"]);
                 Assert.Equal(3, panel.Item("renamed").Channel.ChannelNumber);
+                panel.Model.MappingConfiguration.Rename("wild", "unmapped");
+                Assert.Null(panel.Model.MappingConfiguration["unmapped"]);
 
                 // A mapping beyond the configured channels is dropped: the wildcard goes to
                 // channel 1 of the first bus.
