@@ -25,20 +25,20 @@ namespace Vector.CANalyzer.AssignDB
             {
                 case BusType.bus_flexray:
                     mFilter = String.Format("{0} (*.xml;*.arxml;*.dbc)|*.xml;*.arxml;*.dbc", TextResources.TEXT_FLEXRAY_DB_FILES);
-                    mFileExtensions.Add(".xml");
-                    mFileExtensions.Add(".arxml");
-                    mFileExtensions.Add(".dbc");
+                    mFileExtensions.Add(DBConst.FILE_EXTENSION_XML);
+                    mFileExtensions.Add(DBConst.FILE_EXTENSION_ARXML);
+                    mFileExtensions.Add(DBConst.FILE_EXTENSION_DBC);
                     break;
                 case BusType.bus_most:
                     mFilter = String.Format("{0} (*.xml;*.dbc)|*.xml;*.dbc", TextResources.TEXT_MOST_DB_FILES);
-                    mFileExtensions.Add(".xml");
-                    mFileExtensions.Add(".dbc");
+                    mFileExtensions.Add(DBConst.FILE_EXTENSION_XML);
+                    mFileExtensions.Add(DBConst.FILE_EXTENSION_DBC);
                     break;
                 case BusType.bus_can:
                     mFilter = String.Format("{0} (*.xml;*.arxml;*.dbc)|*.xml;*.arxml;*.dbc", TextResources.TEXT_CAN_DB_FILES);
-                    mFileExtensions.Add(".dbc");
-                    mFileExtensions.Add(".arxml");
-                    mFileExtensions.Add(".xml");
+                    mFileExtensions.Add(DBConst.FILE_EXTENSION_DBC);
+                    mFileExtensions.Add(DBConst.FILE_EXTENSION_ARXML);
+                    mFileExtensions.Add(DBConst.FILE_EXTENSION_XML);
                     break;
                 case BusType.bus_J1587:
                 case BusType.bus_LINScript:
@@ -46,30 +46,30 @@ namespace Vector.CANalyzer.AssignDB
                 case BusType.bus_VAST:
                 case BusType.bus_DiagScript:
                     mFilter = String.Format("{0} (*.dbc)|*.dbc", TextResources.TEXT_DBC_DB_FILE);
-                    mFileExtensions.Add(".dbc");
+                    mFileExtensions.Add(DBConst.FILE_EXTENSION_DBC);
                     break;
                 case BusType.bus_lin:
                     mFilter = String.Format("{0} (*.ldf)|*.ldf", TextResources.TEXT_LIN_DB_FILES);
-                    mFileExtensions.Add(".ldf");
+                    mFileExtensions.Add(DBConst.FILE_EXTENSION_LDF);
                     break;
                 case BusType.bus_ethernet:
                     mFilter = String.Format("{0} (*.xml;*.arxml;*.dbc)|*.xml;*.arxml;*.dbc", TextResources.TEXT_ETHERNET_DB_FILES);
-                    mFileExtensions.Add(".xml");
-                    mFileExtensions.Add(".arxml");
-                    mFileExtensions.Add(".dbc");
+                    mFileExtensions.Add(DBConst.FILE_EXTENSION_XML);
+                    mFileExtensions.Add(DBConst.FILE_EXTENSION_ARXML);
+                    mFileExtensions.Add(DBConst.FILE_EXTENSION_DBC);
                     break;
                 case BusType.bus_wlan:
                     mFilter = String.Format("{0} (*.xml;*.dbc)|*.xml;*.dbc", TextResources.TEXT_WLAN_DB_FILES);
-                    mFileExtensions.Add(".xml");
-                    mFileExtensions.Add(".dbc");
+                    mFileExtensions.Add(DBConst.FILE_EXTENSION_XML);
+                    mFileExtensions.Add(DBConst.FILE_EXTENSION_DBC);
                     break;
                 // Unknown bus types accept every supported description format.
                 default:
                     mFilter = String.Format("{0} (*.ldf;*.dbc;*.xml;*.arxml)|*.ldf;*.dbc;*.xml;*.arxml", TextResources.TEST_SUPPORTED_DB_FILES);
-                    mFileExtensions.Add(".ldf");
-                    mFileExtensions.Add(".dbc");
-                    mFileExtensions.Add(".xml");
-                    mFileExtensions.Add(".arxml");
+                    mFileExtensions.Add(DBConst.FILE_EXTENSION_LDF);
+                    mFileExtensions.Add(DBConst.FILE_EXTENSION_DBC);
+                    mFileExtensions.Add(DBConst.FILE_EXTENSION_XML);
+                    mFileExtensions.Add(DBConst.FILE_EXTENSION_ARXML);
                     break;
             }
         }

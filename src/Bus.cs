@@ -163,16 +163,16 @@ namespace Vector.CANalyzer.AssignDB
                 String img = "";
                 switch (mBusType)
                 {
-                    case BusType.bus_can: img = "Network.png"; break;
-                    case BusType.bus_lin: img = "networkLIN.png"; break;
-                    case BusType.bus_most: img = "networkMOST.png"; break;
-                    case BusType.bus_j1708: img = "networkJ1708.png"; break;
-                    case BusType.bus_ethernet: img = "networkEthernet.png"; break;
-                    case BusType.bus_wlan: img = "networkWlan.png"; break;
-                    case BusType.bus_a429: img = "networkA429.png"; break;
-                    case BusType.bus_afdx: img = "networkAFDX.png"; break;
-                    case BusType.bus_flexray: img = "networkFR.png"; break;
-                    default: img = "networkDefault.png"; break;
+                    case BusType.bus_can: img = DBConst.CAN_NETWORK_PNG; break;
+                    case BusType.bus_lin: img = DBConst.LIN_NETWORK_PNG; break;
+                    case BusType.bus_most: img = DBConst.MOST_NETWORK_PNG; break;
+                    case BusType.bus_j1708: img = DBConst.J1708_NETWORK_PNG; break;
+                    case BusType.bus_ethernet: img = DBConst.ETHERNET_NETWORK_PNG; break;
+                    case BusType.bus_wlan: img = DBConst.WLAN_NETWORK_PNG; break;
+                    case BusType.bus_a429: img = DBConst.A429_NETWORK_PNG; break;
+                    case BusType.bus_afdx: img = DBConst.AFDX_NETWORK_PNG; break;
+                    case BusType.bus_flexray: img = DBConst.FR_NETWORK_PNG; break;
+                    default: img = DBConst.DEFAULT_NETWORK_PNG; break;
                 }
                 return new TreeViewItemPresenter(this, this.Name, img, "");
             }

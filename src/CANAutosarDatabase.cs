@@ -251,11 +251,11 @@ namespace Vector.CANalyzer.AssignDB
             // The linked icon shows that the same database is also mapped to other channels.
             if (Database.ChannelAssignment.IsSingleChannel())
             {
-                key = "databaseCANXML.png";
+                key = DBConst.CAN_DB_XML_PNG;
             }
             else
             {
-                key = "databaseCANXMLLinked.png";
+                key = DBConst.CAN_DB_XML_LINKED_PNG;
             }
             return key;
         }

@@ -258,11 +258,11 @@ namespace Vector.CANalyzer.AssignDB
             // Compared in lower case, so ".DBC" matches too. Any other extension leaves the
             // default enum value.
             string fName = mParentDB.FileName.ToLower();
-            if(fName.EndsWith(".dbc"))
+            if(fName.EndsWith(DBConst.FILE_EXTENSION_DBC))
             {
                 mDataBaseType = DataBaseFileType.DBC;
             }
-            if (fName.EndsWith(".xml"))
+            if (fName.EndsWith(DBConst.FILE_EXTENSION_XML))
             {
                 mDataBaseType = DataBaseFileType.XML;
             }
@@ -277,17 +277,17 @@ namespace Vector.CANalyzer.AssignDB
             {
                 if (mDataBaseType == DataBaseFileType.XML)
                 {
-                    retVal = "databaseCANXML.png";
+                    retVal = DBConst.CAN_DB_XML_PNG;
                 }
                 if (mDataBaseType == DataBaseFileType.DBC)
                 {
                     if (mParentDB.NetworkType == BusType.bus_ethernet)
                     {
-                        retVal = "databaseWlanDBC.png";
+                        retVal = DBConst.WLAN_DB_DBC_PNG;
                     }
                     else
                     {
-                        retVal = "databaseCANDBC.png";
+                        retVal = DBConst.CAN_DB_DBC_PNG;
                     }
                 }
             }
@@ -295,17 +295,17 @@ namespace Vector.CANalyzer.AssignDB
             {
                 if (mDataBaseType == DataBaseFileType.XML)
                 {
-                    retVal = "databaseCANXMLLinked.png";
+                    retVal = DBConst.CAN_DB_XML_LINKED_PNG;
                 }
                 if (mDataBaseType == DataBaseFileType.DBC)
                 {
                     if (mParentDB.NetworkType == BusType.bus_ethernet)
                     {
-                        retVal = "databaseWlanDBCLinked.png";
+                        retVal = DBConst.WLAN_DB_DBC_LINKED_PNG;
                     }
                     else
                     {
-                        retVal = "databaseCANDBCLinked.png";
+                        retVal = DBConst.CAN_DB_DBC_LINKED_PNG;
                     }
                 }
             }

@@ -211,9 +211,9 @@ namespace Vector.CANalyzer.AssignDB
         {
             if (!Database.ChannelAssignment.IsSingleChannel())
             {
-                return "databaseWlanXMLLinked.png";
+                return DBConst.WLAN_DB_XML_LINKED_PNG;
             }
-            return "databaseWlanXML.png";
+            return DBConst.WLAN_DB_XML_PNG;
         }
         #endregion
     }

@@ -133,34 +133,34 @@ namespace Vector.CANalyzer.AssignDB
                 switch (Bus.NetworkType)
                 {
                     case BusType.bus_can:
-                        imageKey = "Channel.png";
+                        imageKey = DBConst.CAN_CHANNEL_PNG;
                         break;
                     case BusType.bus_lin:
-                        imageKey = "channelLIN.png";
+                        imageKey = DBConst.LIN_CHANNEL_PNG;
                         break;
                     case BusType.bus_most:
-                        imageKey = "channelMOST.png";
+                        imageKey = DBConst.MOST_CHANNEL_PNG;
                         break;
                     case BusType.bus_j1708:
-                        imageKey = "channelJ1708.png";
+                        imageKey = DBConst.J1708_CHANNEL_PNG;
                         break;
                     case BusType.bus_ethernet:
-                        imageKey = "channelEthernet.png";
+                        imageKey = DBConst.ETHERNET_CHANNEL_PNG;
                         break;
                     case BusType.bus_wlan:
-                        imageKey = "channelWlan.png";
+                        imageKey = DBConst.WLAN_CHANNEL_PNG;
                         break;
                     case BusType.bus_a429:
-                        imageKey = "channelA429.png";
+                        imageKey = DBConst.A429_CHANNEL_PNG;
                         break;
                     case BusType.bus_afdx:
-                        imageKey = "channelAFDX.png";
+                        imageKey = DBConst.AFDX_CHANNEL_PNG;
                         break;
                     case BusType.bus_flexray:
-                        imageKey = "channelFR.png";
+                        imageKey = DBConst.FR_CHANNEL_PNG;
                         break;
                     default:
-                        imageKey = "channelDefault.png";
+                        imageKey = DBConst.DEFAULT_CHANNEL_PNG;
                         break;
                 }
                 // Produces text such as "Channel 3" for number 3, with the prefix taken from the

@@ -269,7 +269,7 @@ namespace Vector.CANalyzer.AssignDB
                 string displayString = TextResources.TEXT_DBC_WILDCARD_DB;
                 // Always shows the CAN DBC icon together with the wildcard caption, whatever the
                 // bus.
-                string imageKey = "databaseCANDBC.png";
+                string imageKey = DBConst.CAN_DB_DBC_PNG;
                 return new TreeViewItemPresenter(this, this.Database.Name, imageKey, displayString);
             }
         }

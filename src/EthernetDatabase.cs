@@ -276,12 +276,12 @@ namespace Vector.CANalyzer.AssignDB
             // leaves mDataBaseType at its default, and GetImageResourceKey then returns an empty
             // key.
             string s = mParentDB.FileName.ToLower();
-            if (s.EndsWith(".xml"))
+            if (s.EndsWith(DBConst.FILE_EXTENSION_XML))
             {
                 mDataBaseType = DataBaseFileType.XML;
                 return;
             }
-            else if (s.EndsWith(".dbc"))
+            else if (s.EndsWith(DBConst.FILE_EXTENSION_DBC))
             {
                 mDataBaseType = DataBaseFileType.DBC;
             }
@@ -299,22 +299,22 @@ namespace Vector.CANalyzer.AssignDB
             {
                 if (mDataBaseType == DataBaseFileType.XML)
                 {
-                    imageKey = "databaseEthernetXML.png";
+                    imageKey = DBConst.ETHERNET_DB_XML_PNG;
                 }
                 else if (mDataBaseType == DataBaseFileType.DBC)
                 {
-                    imageKey = "databaseEthernetDBC.png";
+                    imageKey = DBConst.ETHERNET_DB_DBC_PNG;
                 }
             }
             else
             {
                 if (mDataBaseType == DataBaseFileType.XML)
                 {
-                    imageKey = "databaseEthernetXMLLinked.png";
+                    imageKey = DBConst.ETHERNET_DB_XML_LINKED_PNG;
                 }
                 else if (mDataBaseType == DataBaseFileType.DBC)
                 {
-                    imageKey = "databaseEthernetDBCLinked.png";
+                    imageKey = DBConst.ETHERNET_DB_DBC_LINKED_PNG;
                 }
             }
             return imageKey;

@@ -223,7 +223,7 @@ namespace Vector.CANalyzer.AssignDB
         {
             // Only .xml and .arxml get a type; for other extensions the image key stays empty.
             string fp = mParentDB.FileName.ToLower();
-            if (fp.EndsWith(".xml") || fp.EndsWith(".arxml"))
+            if (fp.EndsWith(DBConst.FILE_EXTENSION_XML) || fp.EndsWith(DBConst.FILE_EXTENSION_ARXML))
             {
                 mDataBaseType = DataBaseFileType.XML;
             }
@@ -239,14 +239,14 @@ namespace Vector.CANalyzer.AssignDB
             {
                 if (mDataBaseType == DataBaseFileType.XML)
                 {
-                    retVal = "databaseFRXML.png";
+                    retVal = DBConst.FR_DB_XML_PNG;
                 }
             }
             else
             {
                 if (mDataBaseType == DataBaseFileType.XML)
                 {
-                    retVal = "databaseFRXMLLinked.png";
+                    retVal = DBConst.FR_DB_XML_LINKED_PNG;
                 }
             }
             return retVal;

@@ -249,11 +249,11 @@ namespace Vector.CANalyzer.AssignDB
         private void CheckDataBaseType()
         {
             string DataBaseFilePath = mParentDB.FileName.ToLower();
-            if (DataBaseFilePath.EndsWith(".dbc"))
+            if (DataBaseFilePath.EndsWith(DBConst.FILE_EXTENSION_DBC))
             {
                 mDataBaseType = DataBaseFileType.DBC;
             }
-            if (DataBaseFilePath.EndsWith(".ldf"))
+            if (DataBaseFilePath.EndsWith(DBConst.FILE_EXTENSION_LDF))
             {
                 mDataBaseType = DataBaseFileType.LDF;
             }
@@ -272,22 +272,22 @@ namespace Vector.CANalyzer.AssignDB
             {
                 if (mDataBaseType == DataBaseFileType.LDF)
                 {
-                    imageKey = "databaseLINLDF.png";
+                    imageKey = DBConst.LIN_DB_LDF_PNG;
                 }
                 if (mDataBaseType == DataBaseFileType.DBC)
                 {
-                    imageKey = "databaseLINDBC.png";
+                    imageKey = DBConst.LIN_DB_DBC_PNG;
                 }
             }
             else
             {
                 if (mDataBaseType == DataBaseFileType.LDF)
                 {
-                    imageKey = "databaseLINLDFLinked.png";
+                    imageKey = DBConst.LIN_DB_LDF_LINKED_PNG;
                 }
                 if (mDataBaseType == DataBaseFileType.DBC)
                 {
-                    imageKey = "databaseLINDBCLinked.png";
+                    imageKey = DBConst.LIN_DB_DBC_LINKED_PNG;
                 }
             }
             return imageKey;

@@ -327,11 +327,11 @@ namespace Vector.CANalyzer.AssignDB
             string fp = mParentDB.FileName.ToLower();
             // Both checks run in sequence; an extension matching neither leaves the type at its
             // default, so the image key is empty.
-            if (fp.EndsWith(".dbc"))
+            if (fp.EndsWith(DBConst.FILE_EXTENSION_DBC))
             {
                 mDataBaseType = DataBaseFileType.DBC;
             }
-            if (fp.EndsWith(".xml"))
+            if (fp.EndsWith(DBConst.FILE_EXTENSION_XML))
             {
                 mDataBaseType = DataBaseFileType.XML;
             }
@@ -344,22 +344,22 @@ namespace Vector.CANalyzer.AssignDB
             {
                 if (mDataBaseType == DataBaseFileType.XML)
                 {
-                    retVal = "databaseMOSTXML.png";
+                    retVal = DBConst.MOST_DB_XML_PNG;
                 }
                 if (mDataBaseType == DataBaseFileType.DBC)
                 {
-                    retVal = "databaseMOSTDBC.png";
+                    retVal = DBConst.MOST_DB_DBC_PNG;
                 }
             }
             else
             {
                 if (mDataBaseType == DataBaseFileType.XML)
                 {
-                    retVal = "databaseMOSTXMLLinked.png";
+                    retVal = DBConst.MOST_DB_XML_LINKED_PNG;
                 }
                 if (mDataBaseType == DataBaseFileType.DBC)
                 {
-                    retVal = "databaseMOSTDBCLinked.png";
+                    retVal = DBConst.MOST_DB_DBC_LINKED_PNG;
                 }
             }
             return retVal;

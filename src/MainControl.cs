@@ -29,53 +29,53 @@ namespace Vector.CANalyzer.AssignDB
             // Images are added under string keys; the presenters are expected to pick node icons
             // by these key names, so renaming a key here breaks the icon lookup for that node
             // kind.
-            this.mImageListTreeNodes.Images.Add("Network.png", Resources.Network);
-            this.mImageListTreeNodes.Images.Add("networkLIN.png", Resources.networkLIN);
-            this.mImageListTreeNodes.Images.Add("networkMOST.png", Resources.networkMOST);
-            this.mImageListTreeNodes.Images.Add("networkJ1708.png", Resources.networkJ1708);
-            this.mImageListTreeNodes.Images.Add("networkEthernet.png", Resources.networkEthernet);
-            this.mImageListTreeNodes.Images.Add("networkWlan.png", Resources.networkWlan);
-            this.mImageListTreeNodes.Images.Add("networkFR.png", Resources.networkFR);
-            this.mImageListTreeNodes.Images.Add("networkDefault.png", Resources.networkDefault);
-            this.mImageListTreeNodes.Images.Add("networkAFDX.png", Resources.networkAFDX);
-            this.mImageListTreeNodes.Images.Add("networkA429.png", Resources.networkA429);
+            this.mImageListTreeNodes.Images.Add(DBConst.CAN_NETWORK_PNG, Resources.Network);
+            this.mImageListTreeNodes.Images.Add(DBConst.LIN_NETWORK_PNG, Resources.networkLIN);
+            this.mImageListTreeNodes.Images.Add(DBConst.MOST_NETWORK_PNG, Resources.networkMOST);
+            this.mImageListTreeNodes.Images.Add(DBConst.J1708_NETWORK_PNG, Resources.networkJ1708);
+            this.mImageListTreeNodes.Images.Add(DBConst.ETHERNET_NETWORK_PNG, Resources.networkEthernet);
+            this.mImageListTreeNodes.Images.Add(DBConst.WLAN_NETWORK_PNG, Resources.networkWlan);
+            this.mImageListTreeNodes.Images.Add(DBConst.FR_NETWORK_PNG, Resources.networkFR);
+            this.mImageListTreeNodes.Images.Add(DBConst.DEFAULT_NETWORK_PNG, Resources.networkDefault);
+            this.mImageListTreeNodes.Images.Add(DBConst.AFDX_NETWORK_PNG, Resources.networkAFDX);
+            this.mImageListTreeNodes.Images.Add(DBConst.A429_NETWORK_PNG, Resources.networkA429);
 
-            this.mImageListTreeNodes.Images.Add("Channel.png", Resources.Channel);
-            this.mImageListTreeNodes.Images.Add("channelLIN.png", Resources.channelLIN);
-            this.mImageListTreeNodes.Images.Add("channelMOST.png", Resources.channelMOST);
-            this.mImageListTreeNodes.Images.Add("channelJ1708.png", Resources.channelJ1708);
-            this.mImageListTreeNodes.Images.Add("channelEthernet.png", Resources.channelEthernet);
-            this.mImageListTreeNodes.Images.Add("channelWlan.png", Resources.channelWlan);
-            this.mImageListTreeNodes.Images.Add("channelFR.png", Resources.channelFR);
-            this.mImageListTreeNodes.Images.Add("channelDefault.png", Resources.channelDefault);
-            this.mImageListTreeNodes.Images.Add("ChannelDisabled.png", Resources.ChannelDisabled);
-            this.mImageListTreeNodes.Images.Add("channelAFDX.png", Resources.channelAFDX);
-            this.mImageListTreeNodes.Images.Add("channelA429.png", Resources.channelA429);
+            this.mImageListTreeNodes.Images.Add(DBConst.CAN_CHANNEL_PNG, Resources.Channel);
+            this.mImageListTreeNodes.Images.Add(DBConst.LIN_CHANNEL_PNG, Resources.channelLIN);
+            this.mImageListTreeNodes.Images.Add(DBConst.MOST_CHANNEL_PNG, Resources.channelMOST);
+            this.mImageListTreeNodes.Images.Add(DBConst.J1708_CHANNEL_PNG, Resources.channelJ1708);
+            this.mImageListTreeNodes.Images.Add(DBConst.ETHERNET_CHANNEL_PNG, Resources.channelEthernet);
+            this.mImageListTreeNodes.Images.Add(DBConst.WLAN_CHANNEL_PNG, Resources.channelWlan);
+            this.mImageListTreeNodes.Images.Add(DBConst.FR_CHANNEL_PNG, Resources.channelFR);
+            this.mImageListTreeNodes.Images.Add(DBConst.DEFAULT_CHANNEL_PNG, Resources.channelDefault);
+            this.mImageListTreeNodes.Images.Add(DBConst.DISABLED_CHANNEL_PNG, Resources.ChannelDisabled);
+            this.mImageListTreeNodes.Images.Add(DBConst.AFDX_CHANNEL_PNG, Resources.channelAFDX);
+            this.mImageListTreeNodes.Images.Add(DBConst.A429_CHANNEL_PNG, Resources.channelA429);
 
-            this.mImageListTreeNodes.Images.Add("databaseFRXML.png", Resources.databaseFRXML);
-            this.mImageListTreeNodes.Images.Add("databaseFRXMLLinked.png", Resources.databaseFRXMLLinked);
-            this.mImageListTreeNodes.Images.Add("databaseCANDBC.png", Resources.databaseCANDBC);
-            this.mImageListTreeNodes.Images.Add("databaseCANDBCLinked.png", Resources.databaseCANDBCLinked);
-            this.mImageListTreeNodes.Images.Add("databaseCANXML.png", Resources.databaseCANXML);
-            this.mImageListTreeNodes.Images.Add("databaseCANXMLLinked.png", Resources.databaseCANXMLLinked);
-            this.mImageListTreeNodes.Images.Add("databaseLINDBC.png", Resources.databaseLINDBC);
-            this.mImageListTreeNodes.Images.Add("databaseLINDBCLinked.png", Resources.databaseLINDBCLinked);
-            this.mImageListTreeNodes.Images.Add("databaseLINLDF.png", Resources.databaseLINLDF);
-            this.mImageListTreeNodes.Images.Add("databaseLINLDFLinked.png", Resources.databaseLINLDFLinked);
-            this.mImageListTreeNodes.Images.Add("databaseMOSTDBC.png", Resources.databaseMOSTDBC);
-            this.mImageListTreeNodes.Images.Add("databaseMOSTDBCLinked.png", Resources.databaseMOSTDBCLinked);
-            this.mImageListTreeNodes.Images.Add("databaseMOSTXML.png", Resources.databaseMOSTXML);
-            this.mImageListTreeNodes.Images.Add("databaseMOSTXMLLinked.png", Resources.databaseMOSTXMLLinked);
-            this.mImageListTreeNodes.Images.Add("databaseEthernetDBC.png", Resources.databaseEthernetDBC);
-            this.mImageListTreeNodes.Images.Add("databaseEthernetDBCLinked.png", Resources.databaseEthernetDBCLinked);
-            this.mImageListTreeNodes.Images.Add("databaseEthernetXML.png", Resources.databaseEthernetXML);
-            this.mImageListTreeNodes.Images.Add("databaseEthernetXMLLinked.png", Resources.databaseEthernetXMLLinked);
-            this.mImageListTreeNodes.Images.Add("databaseWlanDBC.png", Resources.databaseWlanDBC);
+            this.mImageListTreeNodes.Images.Add(DBConst.FR_DB_XML_PNG, Resources.databaseFRXML);
+            this.mImageListTreeNodes.Images.Add(DBConst.FR_DB_XML_LINKED_PNG, Resources.databaseFRXMLLinked);
+            this.mImageListTreeNodes.Images.Add(DBConst.CAN_DB_DBC_PNG, Resources.databaseCANDBC);
+            this.mImageListTreeNodes.Images.Add(DBConst.CAN_DB_DBC_LINKED_PNG, Resources.databaseCANDBCLinked);
+            this.mImageListTreeNodes.Images.Add(DBConst.CAN_DB_XML_PNG, Resources.databaseCANXML);
+            this.mImageListTreeNodes.Images.Add(DBConst.CAN_DB_XML_LINKED_PNG, Resources.databaseCANXMLLinked);
+            this.mImageListTreeNodes.Images.Add(DBConst.LIN_DB_DBC_PNG, Resources.databaseLINDBC);
+            this.mImageListTreeNodes.Images.Add(DBConst.LIN_DB_DBC_LINKED_PNG, Resources.databaseLINDBCLinked);
+            this.mImageListTreeNodes.Images.Add(DBConst.LIN_DB_LDF_PNG, Resources.databaseLINLDF);
+            this.mImageListTreeNodes.Images.Add(DBConst.LIN_DB_LDF_LINKED_PNG, Resources.databaseLINLDFLinked);
+            this.mImageListTreeNodes.Images.Add(DBConst.MOST_DB_DBC_PNG, Resources.databaseMOSTDBC);
+            this.mImageListTreeNodes.Images.Add(DBConst.MOST_DB_DBC_LINKED_PNG, Resources.databaseMOSTDBCLinked);
+            this.mImageListTreeNodes.Images.Add(DBConst.MOST_DB_XML_PNG, Resources.databaseMOSTXML);
+            this.mImageListTreeNodes.Images.Add(DBConst.MOST_DB_XML_LINKED_PNG, Resources.databaseMOSTXMLLinked);
+            this.mImageListTreeNodes.Images.Add(DBConst.ETHERNET_DB_DBC_PNG, Resources.databaseEthernetDBC);
+            this.mImageListTreeNodes.Images.Add(DBConst.ETHERNET_DB_DBC_LINKED_PNG, Resources.databaseEthernetDBCLinked);
+            this.mImageListTreeNodes.Images.Add(DBConst.ETHERNET_DB_XML_PNG, Resources.databaseEthernetXML);
+            this.mImageListTreeNodes.Images.Add(DBConst.ETHERNET_DB_XML_LINKED_PNG, Resources.databaseEthernetXMLLinked);
+            this.mImageListTreeNodes.Images.Add(DBConst.WLAN_DB_DBC_PNG, Resources.databaseWlanDBC);
             // The key ends in "Linked.png" like its siblings, although the resource name differs,
             // so the key pattern stays uniform for lookups.
-            this.mImageListTreeNodes.Images.Add("databaseWlanDBCLinked.png", Resources.databaseWlanDBC_linked);
-            this.mImageListTreeNodes.Images.Add("databaseWlanXML.png", Resources.databaseWlanXML);
-            this.mImageListTreeNodes.Images.Add("databaseWlanXMLLinked.png", Resources.databaseWlanXML_linked);
+            this.mImageListTreeNodes.Images.Add(DBConst.WLAN_DB_DBC_LINKED_PNG, Resources.databaseWlanDBC_linked);
+            this.mImageListTreeNodes.Images.Add(DBConst.WLAN_DB_XML_PNG, Resources.databaseWlanXML);
+            this.mImageListTreeNodes.Images.Add(DBConst.WLAN_DB_XML_LINKED_PNG, Resources.databaseWlanXML_linked);
 
             this.mImageListTreeNodes.Images.Add("NCF.png", Resources.NCF);
             this.mImageListTreeNodes.Images.Add("NCFLinked.png", Resources.NCFLinked);

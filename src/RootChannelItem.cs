@@ -233,7 +233,7 @@ namespace Vector.CANalyzer.AssignDB
         {
             get
             {
-                return new TreeViewItemPresenter(this, TextResources.TEXT_CHANNELS, "Channel.png", "");
+                return new TreeViewItemPresenter(this, TextResources.TEXT_CHANNELS, DBConst.CAN_CHANNEL_PNG, "");
             }
         }
         #endregion

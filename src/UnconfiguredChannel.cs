@@ -33,7 +33,7 @@ namespace Vector.CANalyzer.AssignDB
             {
                 // TEXT_CHANNEL_DISABLED is used as a format string with the channel number as {0}.
                 string txt = string.Format(TextResources.TEXT_CHANNEL_DISABLED, this.ChannelNumber.ToString() );
-                return new TreeViewItemPresenter(this, txt, "ChannelDisabled.png", "", Color.Gray);
+                return new TreeViewItemPresenter(this, txt, DBConst.DISABLED_CHANNEL_PNG, "", Color.Gray);
             }
         }
 

@@ -143,10 +143,10 @@ namespace Vector.CANalyzer.AssignDB
             // The extension check ignores case, so "A.DBC" is treated as DBC. Anything that is not
             // one of these five extensions is Unknown and is never supported by
             // SupportsDatabaseFile.
-            if (fileName.ToLower().EndsWith(".dbc")) return DatabaseFileType.DBC;
-            if (fileName.ToLower().EndsWith(".xml")) return DatabaseFileType.XML;
-            if (fileName.ToLower().EndsWith(".arxml")) return DatabaseFileType.ARXML;
-            if (fileName.ToLower().EndsWith(".ldf")) return DatabaseFileType.LDF;
+            if (fileName.ToLower().EndsWith(DBConst.FILE_EXTENSION_DBC)) return DatabaseFileType.DBC;
+            if (fileName.ToLower().EndsWith(DBConst.FILE_EXTENSION_XML)) return DatabaseFileType.XML;
+            if (fileName.ToLower().EndsWith(DBConst.FILE_EXTENSION_ARXML)) return DatabaseFileType.ARXML;
+            if (fileName.ToLower().EndsWith(DBConst.FILE_EXTENSION_LDF)) return DatabaseFileType.LDF;
             if (fileName.ToLower().EndsWith(".ncf")) return DatabaseFileType.NCF;
 
             return DatabaseFileType.Unknown;
