@@ -427,7 +427,7 @@ namespace Vector.CANalyzer.AssignDB
             }
             else
             {
-                Vector.CANalyzer.Database.ChannelMapping mapping = db.Database.ChannelAssignment;
+                ChannelMapping mapping = db.Database.ChannelAssignment;
 
                 // The assignment object is edited in place, then written back as a whole; other
                 // channels of a multi-channel database stay assigned.

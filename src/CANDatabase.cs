@@ -85,7 +85,7 @@ namespace Vector.CANalyzer.AssignDB
         {
             // Only DBC files can replace this item. Any other type is refused with an error
             // message.
-            if (Utils.GetDatabaseFileType(filePath) != Vector.COMdbLib.DatabaseFileType.DBC)
+            if (Utils.GetDatabaseFileType(filePath) != DatabaseFileType.DBC)
             {
                 MessageBox.Show(
                      TextResources.MSG_REPLACE_DB_MISMATCHED_FILETYPE,
@@ -190,7 +190,7 @@ namespace Vector.CANalyzer.AssignDB
             if (sourceItem.Channel != Channel) { return false; }
             if (sourceItem.Database.NetworkType == Database.NetworkType )
             {
-                if (sourceItem.Database.ManagerType == Vector.CANalyzer.Database.DBManagerType.DBManagerType_WldCan)
+                if (sourceItem.Database.ManagerType == DBManagerType.DBManagerType_WldCan)
                 {
                     return false;
                 }
@@ -227,7 +227,7 @@ namespace Vector.CANalyzer.AssignDB
         {
             get
             {
-                String defaultImage, description;
+                String description;
                 String id = String.Empty;
                 // A null channel means a wildcard database. It gets the wildcard description and
                 // an empty image key.

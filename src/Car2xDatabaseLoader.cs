@@ -77,7 +77,6 @@ namespace Vector.CANalyzer.AssignDB
         /// </summary>
         private bool TryOpenCar2xDatabase(string filePath, out DatabaseInfo dbInfo)
         {
-            dbInfo = null;
             dbInfo = Utils.FindDatabase(mComponent.DatabaseManager, filePath);
             if (dbInfo == null)
             {

@@ -539,8 +539,8 @@ namespace Vector.CANalyzer.AssignDB
 
             // Used as a set. Only the keys matter, and they gather each manager type that is
             // touched so its container is updated once.
-            Dictionary<Vector.CANalyzer.Database.DBManagerType, int> managers =
-                new Dictionary<Vector.CANalyzer.Database.DBManagerType, int>();
+            Dictionary<DBManagerType, int> managers =
+                new Dictionary<DBManagerType, int>();
             foreach (IDatabaseItem db in mChannel.GetDatabases())
             {
                 managers[db.Database.ManagerType] = 0;
@@ -549,7 +549,7 @@ namespace Vector.CANalyzer.AssignDB
                 db.RemoveChannelMapping(mChannel, false);
             }
             // When the channel has no databases, no update or notification happens at all.
-            foreach (Vector.CANalyzer.Database.DBManagerType type in managers.Keys)
+            foreach (DBManagerType type in managers.Keys)
             {
                 mComponent.UpdateDatabaseContainer(type);
                 mComponent.TriggerDBChangedNotification();

@@ -55,7 +55,6 @@ namespace Vector.CANalyzer.AssignDB
         /// <returns></returns>
         public bool Move2Channel(IChannelItem channel)
         {
-            IChannelItem oldChannel = this.Channel;
             // Moving only rewrites the model mapping, creating it if it is missing; the database
             // itself stays loaded.
             DatabaseMapping dbMapping = mComponent.Model.MappingConfiguration[this.Database.Name];
@@ -231,9 +230,9 @@ namespace Vector.CANalyzer.AssignDB
         /// <summary>
         /// Only Move is offered because a wildcard can never be added to a second channel.
         /// </summary>
-        public bool SupportsDrag(ref System.Windows.Forms.DragDropEffects effects)
+        public bool SupportsDrag(ref DragDropEffects effects)
         {
-            effects = System.Windows.Forms.DragDropEffects.Move;
+            effects = DragDropEffects.Move;
             return true;
         }
 

@@ -107,7 +107,7 @@ namespace Vector.CANalyzer.AssignDB
         /// </summary>
         internal void Rename(string oldName, string newName)
         {
-            Vector.CANalyzer.AssignDB.DatabaseMapping dbMapping = this[oldName];
+            DatabaseMapping dbMapping = this[oldName];
             if (dbMapping == null) return;
             dbMapping.Name = newName;
             mDBMapping.Remove(oldName);

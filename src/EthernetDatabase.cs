@@ -197,11 +197,11 @@ namespace Vector.CANalyzer.AssignDB
             }
         }
 
-        public bool SupportsDrag(ref System.Windows.Forms.DragDropEffects effects)
+        public bool SupportsDrag(ref DragDropEffects effects)
         {
             // Copy and Move are both offered because this database can be assigned to several
             // channels.
-            effects = System.Windows.Forms.DragDropEffects.Copy | System.Windows.Forms.DragDropEffects.Move;
+            effects = DragDropEffects.Copy | DragDropEffects.Move;
             return true;
         }
 

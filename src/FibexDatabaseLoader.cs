@@ -107,7 +107,7 @@ namespace Vector.CANalyzer.AssignDB
                 {
                     dbInfo = new DatabaseInfo();
                     dbInfo.FilePath = filePath;
-                    dbInfo.FileType = Vector.COMdbLib.DatabaseFileType.XML;
+                    dbInfo.FileType = DatabaseFileType.XML;
                     dbInfo.Name = networkItem.Name;
                     dbInfo.OriginalName = networkItem.Name;
                     dbInfo.BusType = mBusType;

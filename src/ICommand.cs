@@ -9,6 +9,6 @@ namespace Vector.CANalyzer.AssignDB
     internal interface ICommand
     {
         bool Enabled { get; }
-        void Execute(object sender, System.EventArgs e);
+        void Execute(object sender, EventArgs e);
     }
 }

@@ -166,9 +166,9 @@ namespace Vector.CANalyzer.AssignDB
             cmd.Execute(this, new EventArgs());
         }
 
-        public bool SupportsDrag(ref System.Windows.Forms.DragDropEffects effects)
+        public bool SupportsDrag(ref DragDropEffects effects)
         {
-            effects = System.Windows.Forms.DragDropEffects.Copy | System.Windows.Forms.DragDropEffects.Move;
+            effects = DragDropEffects.Copy | DragDropEffects.Move;
             return true;
         }
 
@@ -233,7 +233,7 @@ namespace Vector.CANalyzer.AssignDB
 
         public void GetDetailViewProperties(List<IGridProperty> propList)
         {
-            propList.Add(new DatabaseAliasProperty(mComponent.Model, (IDatabaseItem)this, TextResources.TEXT_DB_ALIAS_NAME, false));
+            propList.Add(new DatabaseAliasProperty(mComponent.Model, this, TextResources.TEXT_DB_ALIAS_NAME, false));
             FileInfo info = new FileInfo(this.Database.FileName);
             propList.Add(new DatabaseProperty(TextResources.TEXT_DB_FILE, info.Name));
             propList.Add(new DatabaseFilePathProperty(TextResources.TEXT_DB_FILE_PATH, this.Database.FileName));

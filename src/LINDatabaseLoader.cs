@@ -30,7 +30,7 @@ namespace Vector.CANalyzer.AssignDB
                 IChannelItem targetChannel = bus.GetChannels()[channel - 1];
                 if (Utils.GetCountOfAssignedLINDatabases(targetChannel) > 0)
                 {
-                    System.Windows.Forms.MessageBox.Show(mComponent.Control, TextResources.MSG_ERROR_OPEN_LIN_DATABASE_CONFLICT, TextResources.MSG_OPEN_DB_ERROR, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
+                    MessageBox.Show(mComponent.Control, TextResources.MSG_ERROR_OPEN_LIN_DATABASE_CONFLICT, TextResources.MSG_OPEN_DB_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return false;
                 }
             }
@@ -57,7 +57,6 @@ namespace Vector.CANalyzer.AssignDB
         /// </summary>
         private bool TryOpenLDF(string fileName, out DatabaseInfo dbInfo)
         {
-            dbInfo = null;
             //
             // check for already open file
             //
@@ -99,14 +98,13 @@ namespace Vector.CANalyzer.AssignDB
                     {
                         if (Utils.GetDatabaseFileType(d.Database.FileName) == DatabaseFileType.LDF)
                         {
-                            System.Windows.Forms.MessageBox.Show(mComponent.Control, TextResources.MSG_ERROR_OPEN_LIN_DATABASE_CONFLICT, TextResources.MSG_OPEN_DB_ERROR, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
+                            MessageBox.Show(mComponent.Control, TextResources.MSG_ERROR_OPEN_LIN_DATABASE_CONFLICT, TextResources.MSG_OPEN_DB_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             return false;
                         }
                     }
                 }
                 dbInfo.ChannelAssignment.AddChannel((ushort)channel);
-                bool retVal = mComponent.DatabaseManager.SetChannelAssignment(dbInfo.Name, dbInfo.ChannelAssignment);
-                return retVal;
+                return mComponent.DatabaseManager.SetChannelAssignment(dbInfo.Name, dbInfo.ChannelAssignment);
             }
         }
 

@@ -86,8 +86,7 @@ namespace Vector.CANalyzer.AssignDB
                 dbInfo.ChannelAssignment.AddChannel((ushort)channel);
             }
 
-            bool retVal = mComponent.DatabaseManagerMostFCat.SetChannelAssignment(dbInfo.Name, dbInfo.ChannelAssignment);
-            return retVal;
+            return mComponent.DatabaseManagerMostFCat.SetChannelAssignment(dbInfo.Name, dbInfo.ChannelAssignment);
         }
 
         public bool OpenDatabase(string fileName, BusType bt, int channel)

@@ -369,8 +369,6 @@ namespace Vector.CANalyzer.AssignDB
                         mComponent.DatabaseManager.CloseDatabase(oldDb.Database.Name);
                     }
 
-                    DBManagerType dbType = oldDb.Database.ManagerType;
-
                     // The already-open database is extended by this channel instead of being
                     // opened a second time.
                     dbInfo.ChannelAssignment.AddChannel((ushort)(oldDb.Channel.ChannelNumber));
