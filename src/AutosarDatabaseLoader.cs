@@ -64,10 +64,10 @@ namespace Vector.CANalyzer.AssignDB
 
                 // Passed by ref; after a successful increment it holds the new channel number,
                 // which is then used for the assignment.
-                int maxChannels = 1;
-                if (mComponent.IncrementConfiguredChannels(dbInfo.BusType, ref maxChannels))
+                int configuredChannels = 1;
+                if (mComponent.IncrementConfiguredChannels(dbInfo.BusType, ref configuredChannels))
                 {
-                    if (AssignDatabaseByDatabaseInfo(dbInfo, maxChannels))
+                    if (AssignDatabaseByDatabaseInfo(dbInfo, configuredChannels))
                     {
                         mComponent.Host.GetDBManager(DBManagerType.None).TriggerDBChangeNotification();
                         return true;
@@ -102,10 +102,10 @@ namespace Vector.CANalyzer.AssignDB
                     return true;
                 }
 
-                int maxChannels = 1;
-                if (mComponent.IncrementConfiguredChannels(dbInfo.BusType, ref maxChannels))
+                int configuredChannels = 1;
+                if (mComponent.IncrementConfiguredChannels(dbInfo.BusType, ref configuredChannels))
                 {
-                    if (AssignDatabaseByDatabaseInfo(dbInfo, maxChannels))
+                    if (AssignDatabaseByDatabaseInfo(dbInfo, configuredChannels))
                     {
                         mComponent.Host.GetDBManager(DBManagerType.None).TriggerDBChangeNotification();
                         return true;

@@ -51,11 +51,11 @@ namespace Vector.CANalyzer.AssignDB
                     return true;
                 }
 
-                int maxChannels = 1;
+                int configuredChannels = 1;
                 // Always grows the WLAN channel count, whatever bus the caller asked for.
-                if (mComponent.IncrementConfiguredChannels(BusType.bus_wlan, ref maxChannels))
+                if (mComponent.IncrementConfiguredChannels(BusType.bus_wlan, ref configuredChannels))
                 {
-                    if (OpenDatabaseByDatabaseInfo(dbInfo, maxChannels))
+                    if (OpenDatabaseByDatabaseInfo(dbInfo, configuredChannels))
                     {
                         mComponent.Host.GetDBManager(DBManagerType.None).TriggerDBChangeNotification();
                         return true;

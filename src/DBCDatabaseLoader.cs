@@ -80,10 +80,10 @@ namespace Vector.CANalyzer.AssignDB
             // Load as ldf
             bool loadLinDB = bt == BusType.bus_lin;
 
-            OpenDatabaseResult result2 = mComponent.DatabaseManager.OpenDatabase(dbInfo, loadLinDB);
+            OpenDatabaseResult openResult = mComponent.DatabaseManager.OpenDatabase(dbInfo, loadLinDB);
 
             // If module database was successfully loaded, assign it to the next available channel
-            if (result2 == OpenDatabaseResult.ODR_OK)
+            if (openResult == OpenDatabaseResult.ODR_OK)
             {
                 // Get new database SCHEMA or protocoll
                 BusType newBusType = mComponent.DatabaseManager.GetDatabaseProtocol(dbInfo.Name);
@@ -125,9 +125,9 @@ namespace Vector.CANalyzer.AssignDB
             if (nextAvailableChannel > 0)
             {
                 dbInfo.ChannelAssignment.AddChannel((ushort)nextAvailableChannel);
-                bool b2 = mComponent.DatabaseManager.SetChannelAssignment(dbInfo.Name, dbInfo.ChannelAssignment);
+                bool assigned = mComponent.DatabaseManager.SetChannelAssignment(dbInfo.Name, dbInfo.ChannelAssignment);
                 mComponent.TriggerDBChangedNotification();
-                return b2;
+                return assigned;
             }
 
             // Starting value only; IncrementConfiguredChannels writes the channel it created back
@@ -136,9 +136,9 @@ namespace Vector.CANalyzer.AssignDB
             if (mComponent.IncrementConfiguredChannels(dbInfo.BusType, ref channel))
             {
                 dbInfo.ChannelAssignment.AddChannel((ushort)channel);
-                bool b2 = mComponent.DatabaseManager.SetChannelAssignment(dbInfo.Name, dbInfo.ChannelAssignment);
+                bool assigned = mComponent.DatabaseManager.SetChannelAssignment(dbInfo.Name, dbInfo.ChannelAssignment);
                 mComponent.TriggerDBChangedNotification();
-                return b2;
+                return assigned;
             }
 
             MessageBox.Show(TextResources.MSG_OPEN_DB_ERROR_MAX_CHANNELS,
@@ -230,10 +230,10 @@ namespace Vector.CANalyzer.AssignDB
             // Load as ldf
             bool loadLinDB = Utils.IsLINDBCNetwork(fileName);
 
-            OpenDatabaseResult result2 = mComponent.DatabaseManager.OpenDatabase(dbInfo, loadLinDB);
+            OpenDatabaseResult openResult = mComponent.DatabaseManager.OpenDatabase(dbInfo, loadLinDB);
 
             // If module database was successfully loaded, assign it to the next available channel
-            if (result2 == OpenDatabaseResult.ODR_OK)
+            if (openResult == OpenDatabaseResult.ODR_OK)
             {
                 // Get new database SCHEMA or protocoll
                 BusType newBusType = mComponent.DatabaseManager.GetDatabaseProtocol(dbInfo.Name);
@@ -247,18 +247,18 @@ namespace Vector.CANalyzer.AssignDB
                     mComponent.DatabaseManager.OpenDatabase(dbInfo, false);
                    // A wildcard goes onto the network type of the first configured bus, or CAN
                    // when no bus is configured.
-                   BusType lasttype = BusType.bus_can;
+                   BusType firstBusType = BusType.bus_can;
                    if(mComponent.Model.ChannelsRoot.GetBuses().Count>0)
                    {
-                       lasttype = mComponent.Model.ChannelsRoot.GetBuses()[0].NetworkType;
+                       firstBusType = mComponent.Model.ChannelsRoot.GetBuses()[0].NetworkType;
                    }
-                   return this.AssignWildcardDB2NewChannel(dbInfo, lasttype);
+                   return this.AssignWildcardDB2NewChannel(dbInfo, firstBusType);
                 }
 
                 dbInfo.BusType = newBusType;
-                result2 = mComponent.DatabaseManager.OpenDatabase(dbInfo, loadLinDB);
+                openResult = mComponent.DatabaseManager.OpenDatabase(dbInfo, loadLinDB);
                 // If the reopen fails, false is returned and no channel is assigned.
-                return result2 == OpenDatabaseResult.ODR_OK ? this.AssignDB2NewChannel(dbInfo) : false;               
+                return openResult == OpenDatabaseResult.ODR_OK ? this.AssignDB2NewChannel(dbInfo) : false;               
             }
             else
             {
@@ -348,10 +348,10 @@ namespace Vector.CANalyzer.AssignDB
                 // Load as ldf
                 bool loadLinDB = bt == BusType.bus_lin;
 
-                OpenDatabaseResult result2 = mComponent.DatabaseManager.OpenDatabase(dbInfo, loadLinDB);
+                OpenDatabaseResult openResult = mComponent.DatabaseManager.OpenDatabase(dbInfo, loadLinDB);
 
                 // If module database was successfully loaded, check its bus type
-                if (result2 == OpenDatabaseResult.ODR_OK)
+                if (openResult == OpenDatabaseResult.ODR_OK)
                 {
                     // Get new database SCHEMA or protocoll
                     BusType newBusType = mComponent.DatabaseManager.GetDatabaseProtocol(dbInfo.Name);
@@ -427,11 +427,11 @@ namespace Vector.CANalyzer.AssignDB
             // gets a further channel.
             dbInfo.ChannelAssignment.AddChannel((ushort)channel);
 
-            bool b = mComponent.DatabaseManager.SetChannelAssignment(dbInfo.Name, dbInfo.ChannelAssignment);
+            bool assigned = mComponent.DatabaseManager.SetChannelAssignment(dbInfo.Name, dbInfo.ChannelAssignment);
 
             mComponent.TriggerDBChangedNotification();
 
-            return b;
+            return assigned;
         }
 
         // Checks if a LIN DBC database may be used according to the settings

@@ -125,9 +125,9 @@ namespace Vector.CANalyzer.AssignDB
 
             // First open only to read the protocol; the new file must have the same bus type as
             // the wildcard, otherwise it is closed again.
-            OpenDatabaseResult result2 = mComponent.DatabaseManager.OpenDatabase(dbInfo, false);
+            OpenDatabaseResult result = mComponent.DatabaseManager.OpenDatabase(dbInfo, false);
 
-            if (result2 != OpenDatabaseResult.ODR_OK)
+            if (result != OpenDatabaseResult.ODR_OK)
             {
                 return false;
             }
@@ -150,7 +150,7 @@ namespace Vector.CANalyzer.AssignDB
             // Reopened once the final bus type is set, so the loaded database carries its real
             // protocol.
             mComponent.DatabaseManager.CloseDatabase(dbInfo.Name);
-            result2 = mComponent.DatabaseManager.OpenDatabase(dbInfo, false);
+            result = mComponent.DatabaseManager.OpenDatabase(dbInfo, false);
 
             // Map the database to the same channel where the wildcard was assigned before
             DatabaseMapping newDBMapping = mComponent.Model.MappingConfiguration[dbInfo.Name];

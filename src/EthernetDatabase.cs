@@ -72,15 +72,15 @@ namespace Vector.CANalyzer.AssignDB
             }
 
             this.Database.ChannelAssignment.AddChannel((ushort)channel.ChannelNumber);
-            bool b = mComponent.DatabaseManager.SetChannelAssignment(this.Database.Name,
+            bool success = mComponent.DatabaseManager.SetChannelAssignment(this.Database.Name,
                                                                              this.Database.ChannelAssignment);
 
             mComponent.TriggerDBChangedNotification();
-            if (b)
+            if (success)
             {
                 mComponent.SetModified();
             }
-            return b;
+            return success;
         }
 
         /// <summary>

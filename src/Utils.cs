@@ -318,12 +318,12 @@ namespace Vector.CANalyzer.AssignDB
         /// <summary>
         /// Replaces a database with a new one
         /// </summary>
-        /// <param name="mComponent">the component object</param>
+        /// <param name="component">the component object</param>
         /// <param name="oldDb">the old database</param>
         /// <param name="filePath">file path of the new database</param>
         /// <param name="networkName">name of the new database</param>
         /// <returns></returns>
-        public static bool ReplaceDatabase(AssignDatabaseComponent mComponent, IDatabaseItem oldDb, string filePath, string networkName)
+        public static bool ReplaceDatabase(AssignDatabaseComponent component, IDatabaseItem oldDb, string filePath, string networkName)
         {
             // The file type is checked against the old database's bus before anything is changed,
             // so a mismatch leaves all assignments untouched.
@@ -335,7 +335,7 @@ namespace Vector.CANalyzer.AssignDB
 
             // A network name means an entry inside a multi-network file, so the lookup needs both
             // name and path. Without one, a path match is enough.
-            DatabaseInfo dbInfo = string.IsNullOrEmpty(networkName) ?  Utils.FindDatabase(mComponent.DatabaseManager, filePath) : Utils.FindDatabase(mComponent.DatabaseManager, networkName, filePath);
+            DatabaseInfo dbInfo = string.IsNullOrEmpty(networkName) ?  Utils.FindDatabase(component.DatabaseManager, filePath) : Utils.FindDatabase(component.DatabaseManager, networkName, filePath);
             if (dbInfo != null)
             {
                 // The new file is already open on this channel, so replacing would assign it
@@ -344,7 +344,7 @@ namespace Vector.CANalyzer.AssignDB
                 {
                     // 'new' database is already assigned
                     // let's not replace anything
-                    MessageBox.Show(mComponent.Control, TextResources.MSG_DB_ALREADY_OPENED, TextResources.MSG_OPEN_DB_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    MessageBox.Show(component.Control, TextResources.MSG_DB_ALREADY_OPENED, TextResources.MSG_OPEN_DB_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return false;
                 }
                 else
@@ -353,29 +353,29 @@ namespace Vector.CANalyzer.AssignDB
                     // removed from it. When it serves this channel alone, it is closed outright.
                     if (!oldDb.Database.ChannelAssignment.IsSingleChannel())
                     {
-                        DatabaseInfo oldLinkedDbInfo = string.IsNullOrEmpty(networkName) ? Utils.FindDatabase(mComponent.DatabaseManager, oldDb.Database.FileName) : Utils.FindDatabase(mComponent.DatabaseManager, oldDb.Database.OriginalName, oldDb.Database.FileName);
+                        DatabaseInfo oldLinkedDbInfo = string.IsNullOrEmpty(networkName) ? Utils.FindDatabase(component.DatabaseManager, oldDb.Database.FileName) : Utils.FindDatabase(component.DatabaseManager, oldDb.Database.OriginalName, oldDb.Database.FileName);
                         if (oldLinkedDbInfo != null)
                         {
                             // remove channel from the existing database assignment that is going to be replaced
                             oldLinkedDbInfo.ChannelAssignment.RemoveChannel((ushort)(oldDb.Channel.ChannelNumber));
                             // and set the new assignment
-                            mComponent.DatabaseManager.SetChannelAssignment(oldLinkedDbInfo.Name, oldLinkedDbInfo.ChannelAssignment);
+                            component.DatabaseManager.SetChannelAssignment(oldLinkedDbInfo.Name, oldLinkedDbInfo.ChannelAssignment);
                         }
                     }
                     else
                     {
                         // ... someone else already uses it
                         // close and remove the old one
-                        mComponent.DatabaseManager.CloseDatabase(oldDb.Database.Name);
+                        component.DatabaseManager.CloseDatabase(oldDb.Database.Name);
                     }
 
                     // The already-open database is extended by this channel instead of being
                     // opened a second time.
                     dbInfo.ChannelAssignment.AddChannel((ushort)(oldDb.Channel.ChannelNumber));
-                    mComponent.DatabaseManager.SetChannelAssignment(dbInfo.Name, dbInfo.ChannelAssignment);
+                    component.DatabaseManager.SetChannelAssignment(dbInfo.Name, dbInfo.ChannelAssignment);
 
-                    mComponent.TriggerDBChangedNotification();
-                    mComponent.SetModified();
+                    component.TriggerDBChangedNotification();
+                    component.SetModified();
                 }
                 return true;
             }
@@ -394,21 +394,21 @@ namespace Vector.CANalyzer.AssignDB
             dbInfo.ChannelAssignment.AddChannel((ushort)(oldDb.Channel.ChannelNumber));
             // Nothing from the old assignment has been touched yet, so a failed open leaves the
             // old database in place.
-            OpenDatabaseResult result = mComponent.DatabaseManager.OpenDatabase(dbInfo, false);
+            OpenDatabaseResult result = component.DatabaseManager.OpenDatabase(dbInfo, false);
             if (result != OpenDatabaseResult.ODR_OK)
             {
                 return false;
             }
 
             // check if database is really of right type
-            BusType busType = mComponent.DatabaseManager.GetDatabaseProtocol(dbInfo.Name);
+            BusType busType = component.DatabaseManager.GetDatabaseProtocol(dbInfo.Name);
             // The protocol reported after opening is trusted over the assumed bus type. On a
             // mismatch the newly opened database is closed again, so no stray entry remains.
             dbInfo.BusType = busType;
             if (busType != oldDb.Database.NetworkType)
             {
                 MessageBox.Show(TextResources.MSG_ERROR_REPLACE_DB_TYPE_MISMATCHED, TextResources.MSG_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                mComponent.DatabaseManager.CloseDatabase(dbInfo.Name);
+                component.DatabaseManager.CloseDatabase(dbInfo.Name);
                 return false;
             }
 
@@ -417,22 +417,22 @@ namespace Vector.CANalyzer.AssignDB
             // place.
             if (!oldDb.Database.ChannelAssignment.IsSingleChannel())
             {
-                DatabaseInfo oldLinkedDbInfo = Utils.FindDatabase(mComponent.DatabaseManager, oldDb.Database.OriginalName, oldDb.Database.FileName);
+                DatabaseInfo oldLinkedDbInfo = Utils.FindDatabase(component.DatabaseManager, oldDb.Database.OriginalName, oldDb.Database.FileName);
                 if (oldLinkedDbInfo != null)
                 {
                     // remove channel from the existing database assignment that is going to be replaced
                     oldLinkedDbInfo.ChannelAssignment.RemoveChannel((ushort)(oldDb.Channel.ChannelNumber));
                     // and set the new assignment
-                    mComponent.DatabaseManager.SetChannelAssignment(oldLinkedDbInfo.Name, oldLinkedDbInfo.ChannelAssignment);
-                    mComponent.TriggerDBChangedNotification();
+                    component.DatabaseManager.SetChannelAssignment(oldLinkedDbInfo.Name, oldLinkedDbInfo.ChannelAssignment);
+                    component.TriggerDBChangedNotification();
                 }
             }
             else
             {
                 // ... replace it !
-                mComponent.DatabaseManager.ReplaceDatabase(oldDb.Database.Name, dbInfo);
+                component.DatabaseManager.ReplaceDatabase(oldDb.Database.Name, dbInfo);
             }
-            mComponent.SetModified();          
+            component.SetModified();          
             return true;
         }
 
