@@ -615,11 +615,11 @@ namespace Vector.CANalyzer.AssignDB
 
             if (Utils.GetDatabaseFileType(filePath) == Vector.COMdbLib.DatabaseFileType.DBC)
             {
-                return new DBCDatabaseLoader(mComponent);            // DFT_CAN_DATABASE
+                return new DBCDatabaseLoader(mComponent);
             }
             else if (Utils.GetDatabaseFileType(filePath) == Vector.COMdbLib.DatabaseFileType.LDF)
             {
-                return new LINDatabaseLoader(mComponent);            // DFT_LIN_DATABASE
+                return new LINDatabaseLoader(mComponent);
             }
             else if (Utils.GetDatabaseFileType(filePath) == Vector.COMdbLib.DatabaseFileType.XML ||
                      Vector.COMdbLib.DatabaseFileType.ARXML == Utils.GetDatabaseFileType(filePath))

@@ -5,10 +5,9 @@ using System.Windows.Forms;
 
 namespace Vector.CANalyzer.AssignDB
 {
-    //
-    // Summary:
-    //     Displays a hierarchical collection of labeled items, each represented by a
-    //     System.Windows.Forms.TreeNode.
+    /// <summary>
+    /// A tree view that paints through an off-screen bitmap, so that it does not flicker.
+    /// </summary>
     [DesignerCategory("Code")]
     class BufferedTreeView : System.Windows.Forms.TreeView
     {

@@ -8,8 +8,9 @@ using Vector.COMdbLib;
 
 namespace Vector.CANalyzer.AssignDB
 {
-    // Summary:
-    // Represents a database item for an autosar network.
+    /// <summary>
+    /// Represents a database item for an autosar network.
+    /// </summary>
     class CANAutosarDatabase : IDatabaseItem, IPresentableObject
     {
         private IChannelItem mChannel;
@@ -17,12 +18,9 @@ namespace Vector.CANalyzer.AssignDB
         private AssignDatabaseComponent mComponent;
         private int mParentChannel;
 
-        //
-        // Summary:
-        //     Retrieves the channel on which the database item is mapped.
-        //
-        // Returns:
-        //     The mapped channel.
+        /// <summary>
+        /// Retrieves the channel on which the database item is mapped.
+        /// </summary>
         public int ChannelNumber
         {
             get

@@ -6,8 +6,9 @@ using Vector.COMdbLib;
 
 namespace Vector.CANalyzer.AssignDB
 {
-    // Summary:
-    //     Represents a database item for WLAN database.
+    /// <summary>
+    /// Represents a database item for WLAN database.
+    /// </summary>
     class Car2xDatabase : IDatabaseItem, IPresentableObject
     {
         private IChannelItem mChannel;
@@ -36,12 +37,9 @@ namespace Vector.CANalyzer.AssignDB
             get { return mChannel; }
         }
 
-        //
-        // Summary:
-        //     Retrieves the channel on which the database item is mapped.
-        //
-        // Returns:
-        //     The mapped channel.
+        /// <summary>
+        /// Retrieves the channel on which the database item is mapped.
+        /// </summary>
         public int ChannelNumber
         {
             get

@@ -122,7 +122,7 @@ namespace Vector.CANalyzer.AssignDB
                 return;
             }
 
-            // BUSTYPE_NONE lets the dialog offer every database file type, and the loader later
+            // bus_wildcard lets the dialog offer every database file type, and the loader later
             // infers the bus from each file.
             BrowseDatabaseFileDialog fileDialog = new BrowseDatabaseFileDialog(
                 BusType.bus_wildcard);
@@ -304,7 +304,7 @@ namespace Vector.CANalyzer.AssignDB
             string DBfileName = fileDialog.BrowseDatabaseFile();
             if (DBfileName.Length > 0)
             {
-                // Opened with BUSTYPE_NONE and a channel of -1; the configuration is flagged as
+                // Opened with bus_wildcard and a channel of -1; the configuration is flagged as
                 // modified when the file opened.
                 IDBLoader loader = mComponent.Model.CreateDatabaseLoader(DBfileName, BusType.bus_wildcard);
                 if (loader != null && loader.OpenDatabase(DBfileName, BusType.bus_wildcard, -1))

@@ -7,7 +7,7 @@ namespace Vector.CANalyzer.AssignDB
 {
     /// <summary>
     /// Loads DBC files and assigns them to channels, treating a file whose protocol reports
-    /// BUS_NONE as a wildcard database kept in the model's mapping configuration instead of a
+    /// bus_wildcard as a wildcard database kept in the model's mapping configuration instead of a
     /// channel assignment.
     /// </summary>
     class DBCDatabaseLoader: IDBLoader
@@ -88,7 +88,7 @@ namespace Vector.CANalyzer.AssignDB
                 // Get new database SCHEMA or protocoll
                 BusType newBusType = mComponent.DatabaseManager.GetDatabaseProtocol(dbInfo.Name);
 
-                // No protocol means a wildcard: it is reopened in non-LIN mode with BUS_NONE and
+                // No protocol means a wildcard: it is reopened in non-LIN mode with bus_wildcard and
                 // then mapped through the model instead of a channel assignment.
                 if (newBusType == BusType.bus_wildcard)
                 {
